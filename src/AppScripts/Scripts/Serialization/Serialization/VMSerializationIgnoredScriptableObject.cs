@@ -1,0 +1,8 @@
+using System;
+
+namespace IXRANEX {
+    [JsonIgnoreClassSerialization]
+    public class VMSerializationIgnoredScriptableObject : VMSerializableScriptableObject { }
+
+    public sealed class JsonIgnoreClassSerializationAttribute : Attribute { }
+}

@@ -1,0 +1,58 @@
+using IXRANEX;
+using UnityEngine;
+using Zenject;
+using System;
+
+namespace IXRANEX
+{
+    //Creates a factory for any class
+    public class GenericMonoFactory : PlaceholderFactory<MonoBehaviour>
+    {
+        //Reference to the Contanier our factory has been bound to
+        readonly DiContainer Container;
+
+        //GenericMonoFactory's constructor Requires Our DI container DiContainer
+        public GenericMonoFactory(DiContainer container)
+        {
+            Container = container;
+        }
+
+        public T Create<T>(T prefab, Vector3 position, Quaternion rotation, Transform transform) 
+            where T : MonoBehaviour
+        {
+            T generic = UnityEngine.Object.Instantiate<T>(prefab, position, rotation, transform);
+            Container.Inject(generic);
+            return generic;
+        }
+
+        public T Create<T>(T prefab) where T : MonoBehaviour
+        {
+            T generic = Container.InstantiatePrefab(prefab).GetComponent<T>();
+            Container.Inject(generic);
+            return generic;
+        }
+
+        public T Create<T>(T prefab, Transform parent) where T : MonoBehaviour
+        {
+            T generic = Container.InstantiatePrefab(prefab, parent).GetComponent<T>();
+            Container.Inject(generic);
+            return generic;
+        }
+
+        public T Create<T>(Transform parent) where T : MonoBehaviour
+        {
+            T component = Container.InstantiateComponentOnNewGameObject<T>();
+            component.gameObject.transform.SetParent(parent);
+            Container.Inject(component);
+
+            return component;
+        }
+
+        public T Create<T>(GameObject gameObject) where T : MonoBehaviour
+        {
+            T component = Container.InstantiateComponent<T>(gameObject);
+            Container.Inject(component);
+            return component;
+        }
+    }
+}

@@ -1,0 +1,95 @@
+using System;
+using UnityEngine;
+using UnityEngine.Assertions;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using Zenject;
+
+namespace IXRANEX
+{
+    public abstract class VMEventOneParameterListener<T, VME, UER> : MonoBehaviour, IInitializable, IDisposable
+        where VME : VMEventOneParameter<T>
+        where UER : UnityEvent<T>
+    {
+        [SerializeField, HideInInspector]
+        protected VME VMEvent;
+        private Scene SourceScene;
+        [SerializeField]
+        protected UER UnityEventResponse;
+
+        public VME Event {
+            get => VMEvent;
+            set {
+                if (VMEvent != null && VMEvent != value)
+                {
+                    UnbindOnEvnet();
+                }
+
+                VMEvent = value;
+            }
+        }
+
+        [ContextMenu("Trigger Responses")]
+        public void OnEvent(T val)
+        {
+            UnityEventResponse.Invoke(val);
+        }
+
+        [Inject]
+        public void Initialize()
+        {
+            if (VMEvent != null)
+            {
+                VMEvent.Event += OnEvent;
+            }
+
+            SourceScene = gameObject.scene;
+            if (SourceScene != default(Scene))
+            {
+                SceneManager.sceneUnloaded += OnSceneUnloaded;
+                Application.quitting += OnApplicationQuitting;
+            }
+        }
+        
+        private void OnSceneUnloaded(Scene scene)
+        {
+            if (scene == SourceScene)
+            {
+                Dispose();
+            }
+        }
+
+        private void OnApplicationQuitting()
+        {
+            Dispose();
+        }
+
+        public void Dispose()
+        {
+            TryClearOnDisposeOrDestroy();
+        }
+
+        protected void OnDestroy()
+        {
+            TryClearOnDisposeOrDestroy();
+        }
+        
+        private void TryClearOnDisposeOrDestroy()
+        {
+            UnbindOnEvnet();
+            if (SourceScene != default(Scene))
+            {
+                SceneManager.sceneUnloaded -= OnSceneUnloaded;
+                Application.quitting -= OnApplicationQuitting;
+            }
+        }
+        
+        private void UnbindOnEvnet()
+        {
+            if (VMEvent != null)
+            {
+                VMEvent.Event -= OnEvent;
+            }
+        }
+    }
+}

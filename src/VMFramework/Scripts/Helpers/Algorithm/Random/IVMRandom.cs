@@ -1,0 +1,9 @@
+namespace IXRANEX.Algorithm.Random
+{
+    public interface IVMRandom
+    {
+        void ChangeRange(int min, int max);
+        
+        int NextRandom();
+    }
+}

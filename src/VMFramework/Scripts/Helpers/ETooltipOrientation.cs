@@ -1,0 +1,14 @@
+namespace IXRANEX
+{
+    public enum ETooltipOrientation
+    {
+        Bottom,
+        BottomRight,
+        BottomLeft,
+        Right,
+        Left,
+        Top,
+        TopRight,
+        TopLeft
+    }
+}

@@ -1,0 +1,9 @@
+namespace IXRANEX
+{
+    public enum ETooltipType
+    {
+        None,
+        Cursor,
+        World
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace IXRANEX
+{
+    public interface ISerializableRootsProvider
+    {
+        public VMSerializableScriptableObject GetRoot(Type type);
+        public VMSerializableScriptableObject[] GetRoots();
+    }
+}

@@ -1,0 +1,7 @@
+namespace IXRANEX
+{
+    public interface IVMPoolable
+    {
+        void OnReturnToPool();
+    }
+}

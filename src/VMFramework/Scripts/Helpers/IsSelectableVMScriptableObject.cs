@@ -1,0 +1,8 @@
+namespace IXRANEX
+{
+    public interface ISelectableVMScriptableObject
+    {
+        VMScriptableObject SelectableVMScriptableObject { get; }
+        
+    }
+}
