@@ -1,7 +1,6 @@
 using UnityEngine;
 using Zenject;
 using Sirenix.OdinInspector;
-using ModestTree.Util;
 using System;
 
 namespace IXRANEX

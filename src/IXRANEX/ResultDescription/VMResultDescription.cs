@@ -1,5 +1,4 @@
 using System;
-using IXRANEX.Rewards;
 
 namespace IXRANEX.ResultDescription
 {

@@ -440,7 +440,7 @@ namespace IXRANEX.Pathfinding
                     
                     if (outputData.GetState() != EPathState.Interrupted)
                     {
-                        outputData.SetState(path.Count > 0 ? EPathState.Found : EPathState.NotFound);
+                        outputData.SetState(path.Count > 0 ? EPathState.Exists : EPathState.NotExisting);
                     }
                 }
             }

@@ -3,9 +3,7 @@ using System;
 using UnityEditor;
 using UnityQuickSheet;
 using Sirenix.OdinInspector;
-using Sirenix.OdinInspector.Editor;
 using Sirenix.Utilities;
-using Sirenix.Utilities.Editor;
 using Zenject;
 
 namespace IXRANEX

@@ -3,8 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using Sirenix.OdinInspector;
 using UnityEngine.SceneManagement;
-using UnityEngine.AddressableAssets;
-using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEditor;
 using UnityQuickSheet;
 using Zenject;

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using IXRANEX;
 using Zenject;
-using static IXRANEX.ExtensionMethods;
+using static ExtensionMethods;
 
 namespace IXRANEX
 {

@@ -9,6 +9,7 @@ namespace IXRANEX
         Left,
         Top,
         TopRight,
-        TopLeft
+        TopLeft,
+        None
     }
 }

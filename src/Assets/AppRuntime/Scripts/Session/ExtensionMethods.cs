@@ -308,6 +308,11 @@ public static class ExtensionMethods
         image.color = color;
     }
 
+    public static RectTransform RectTransform(this Transform transform)
+    {
+        return transform as RectTransform;
+    }
+
     public static void MoveAnchoredPosition(this RectTransform rectTransform, int x, int y)
     {
         Vector2 position = rectTransform.anchoredPosition;

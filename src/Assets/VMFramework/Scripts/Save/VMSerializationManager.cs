@@ -1,4 +1,3 @@
-using LeanTween.Framework;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using UnityEngine;

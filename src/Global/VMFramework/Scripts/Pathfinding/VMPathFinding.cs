@@ -4,7 +4,6 @@ using System.Diagnostics;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using Sirenix.Utilities;
-using Galvorio.Threading;
 using Debug = UnityEngine.Debug;
 
 namespace IXRANEX.Pathfinding

@@ -1,4 +1,4 @@
-using ExtensionMethods;
+using static ExtensionMethods;
 using System;
 using System.Collections.Generic;
 using System.Linq;

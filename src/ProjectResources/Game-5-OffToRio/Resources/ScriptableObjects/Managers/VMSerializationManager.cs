@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
-using QuickSheet;
 using Sirenix.Utilities;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -1107,7 +1106,7 @@ namespace IXRANEX
         {
             Loading = true;
             AfterDeserializeList.Clear();
-            var scriptableObject= GenericFactory.Create(type);
+            var scriptableObject= GenericFactory.Create(type, false, type, null);
             JsonUtility.FromJsonOverwrite(serializedObject, scriptableObject);
             DoLoad();
             Loading = false;
@@ -1170,7 +1169,7 @@ namespace IXRANEX
                             continue;
                         }
 
-                        VMSerializableScriptableObject t = GenericFactory.Create(type);
+                        VMSerializableScriptableObject t = GenericFactory.Create(type, false, type, null);
                         JsonUtility.FromJsonOverwrite(Data.SerializeId2Json[si], t);
                     }
                 });
@@ -1233,7 +1232,7 @@ namespace IXRANEX
                             {
                                 continue;
                             }
-                            VMSerializableScriptableObject t = GenericFactory.Create(type);
+                            VMSerializableScriptableObject t = GenericFactory.Create(type, false, type, null);
 
                             JsonUtility.FromJsonOverwrite(Data.SerializeId2Json[si], t);
                         }

@@ -1,0 +1,64 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace IXRANEX
+{
+    public class VMFixedTooltipView : MonoBehaviour
+    {
+        [SerializeField] private LayoutElement _LayoutElement;
+        [SerializeField] private RectTransform ContentParent;
+
+        private VMFixedTooltipContent Content;
+        private Transform ContentOrigin;
+        private bool ContentMarkedToRemove;
+
+        public LayoutElement LayoutElement => _LayoutElement;
+
+        public RectTransform RectTransform => transform as RectTransform;
+
+        public void Show(RectTransform parent)
+        {
+            transform.SetParent(parent, false);
+            transform.SetAsLastSibling();
+            gameObject.SetActive(true);
+        }
+
+        public void Hide(RectTransform parent)
+        {
+            if (ContentMarkedToRemove)
+            {
+                RemoveContent();
+            }
+
+            gameObject.SetActive(false);
+            transform.SetParent(parent, false);
+        }
+
+        public void InsertContent(VMFixedTooltipContent content)
+        {
+            ContentMarkedToRemove = false;
+            Content = content;
+            ContentOrigin = content.transform.parent;
+            content.SetParent(ContentParent ? ContentParent : RectTransform);
+            content.gameObject.SetActive(true);
+        }
+
+        public void RemoveContent()
+        {
+            ContentMarkedToRemove = false;
+            if (!Content)
+            {
+                return;
+            }
+
+            Content.gameObject.SetActive(false);
+            Content.transform.SetParent(ContentOrigin, false);
+            Content = null;
+        }
+
+        public void MarkToRemoveContent()
+        {
+            ContentMarkedToRemove = true;
+        }
+    }
+}
