@@ -1,0 +1,6 @@
+using Xunit;
+
+[CollectionDefinition("Unity", DisableParallelization = true)]
+public class UnityCollection
+{
+}
