@@ -62,6 +62,7 @@ namespace UnityEngine
                 return rectTransform;
             }
             var component = (Component)Activator.CreateInstance(componentType, true);
+            SerializationRules.InitializeEmptyFields(component);
             Attach(component);
             foreach (var required in componentType.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>())
             {

@@ -40,6 +40,27 @@ namespace UnityEngine
             return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
         }
 
+        /// <summary>Gives null serialized lists, arrays and serializable objects the empty values Unity's serializer gives them when it loads an object.</summary>
+        internal static void InitializeEmptyFields(object target)
+        {
+            foreach (var field in GetSerializedFields(target.GetType()).Where(f => f.GetValue(target) == null && !typeof(Object).IsAssignableFrom(f.FieldType)))
+            {
+                var element = GetElementType(field.FieldType);
+                if (field.FieldType == typeof(string))
+                {
+                    field.SetValue(target, string.Empty);
+                }
+                else if (element != null)
+                {
+                    field.SetValue(target, ToCollection(field.FieldType, element, new List<object>()));
+                }
+                else if (!field.FieldType.IsValueType)
+                {
+                    field.SetValue(target, Activator.CreateInstance(field.FieldType, true));
+                }
+            }
+        }
+
         internal static object ToCollection(Type type, Type element, List<object> items)
         {
             if (type.IsArray)

@@ -48,7 +48,9 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
+#pragma warning disable CS0649 // given by the serializer (JsonUtility / Instantiate), as in Unity
         [SerializeField] private Sprite m_Sprite;
+#pragma warning restore CS0649
         private Sprite m_OverrideSprite;
 
         public Sprite overrideSprite

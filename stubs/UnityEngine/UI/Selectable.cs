@@ -49,6 +49,7 @@ namespace UnityEngine.UI
                 if (m_Interactable != value)
                 {
                     m_Interactable = value;
+                    // Unity's EventSystem deselects the selected object that stops being interactable.
                     if (!value && hasSelection)
                     {
                         OnDeselect(new BaseEventData());
