@@ -60,6 +60,7 @@ namespace IXRANEX.BuildData
         {
             _Version = version;
             _RevisionNumber = revisionNumber;
+            _RevisionNumberIntegerCache = -1;
         }
 
         private void RefreshBuildData()

@@ -21,7 +21,7 @@ namespace IXRANEX.Algorithm
         public static bool FloodFill(int minX, int minY, int maxX, int maxY, Vector2Int startPoint, Func<Vector2Int, Vector2Int, bool> fillCondition,  Action<Vector2Int> fillAction)
         {
             Vector2Int sourceNode = startPoint;
-            if (fillCondition(sourceNode, startPoint) == false)
+            if (startPoint.x < minX || startPoint.x > maxX || startPoint.y < minY || startPoint.y > maxY || fillCondition(sourceNode, startPoint) == false)
             {
                 return false;
             }

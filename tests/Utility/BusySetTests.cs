@@ -1,0 +1,82 @@
+using System.Linq;
+using Xunit;
+
+namespace IXRANEX.Tests;
+
+[Collection("Unity")]
+public class BusySetTests
+{
+    [Fact]
+    public void QueueHandsOutTheOldestFreeItem()
+    {
+        var set = new BusyQueue<string>();
+        set.AddNewFree("a");
+        set.AddNewFree("b");
+        set.AddNewBusy("c");
+        Assert.Equal("a", set.PeekFree());
+        set.SetBusy("a");
+        Assert.Equal((1, 2, 3), (set.FreeCount, set.BusyCount, set.AllCount));
+        set.SetFree("a");
+        Assert.Equal("b", set.PeekFree());
+        Assert.Equal("c", set.PeekBusy());
+    }
+
+    [Fact]
+    public void StackHandsOutTheNewestFreeItem()
+    {
+        var set = new BusyStack<string>();
+        set.AddNewFree("a");
+        set.AddNewFree("b");
+        Assert.Equal("b", set.PeekFree());
+        set.SetBusy("b");
+        Assert.Equal("a", set.PeekFree());
+        set.SetFree("b");
+        Assert.Equal("b", set.PeekFree());
+    }
+
+    [Fact]
+    public void TryGetFreeTakesTheFirstFreeItemMeetingTheCondition()
+    {
+        var set = new BusyQueue<string>();
+        set.AddNewFree("a");
+        set.AddNewBusy("bb");
+        set.AddNewFree("cc");
+        Assert.True(set.TryGetFree(out string found, s => s.Length == 2));
+        Assert.Equal("cc", found);
+        Assert.False(set.TryGetFree(out found, s => s.Length == 3));
+        set.SetBusy("a");
+        set.SetBusy("cc");
+        Assert.False(set.TryGetFree(out found));
+    }
+
+    [Fact]
+    public void RemoveForgetsAFreeOrBusyItem()
+    {
+        var set = new BusyStack<string>();
+        set.AddNewFree("a");
+        set.AddNewBusy("b");
+        set.Remove("a");
+        set.Remove("b");
+        Assert.False(set.Contains("a") || set.HasAny || set.HasFree || set.HasBusy);
+    }
+
+    [Fact]
+    public void RandomKeepsEveryItemAndLeavesTheGlobalSequenceWithACustomState()
+    {
+        UnityEngine.Random.InitState(5);
+        var set = new BusyRandom<string>(UnityEngine.Random.state);
+        UnityEngine.Random.InitState(9);
+        var items = Enumerable.Range(0, 8).Select(i => i.ToString()).ToList();
+        items.ForEach(set.AddNewFree);
+        set.SetBusy("3");
+        float next = UnityEngine.Random.value;
+        UnityEngine.Random.InitState(9);
+        Assert.Equal(UnityEngine.Random.value, next);
+        Assert.Equal((7, 1), (set.FreeCount, set.BusyCount));
+        for (int i = 0; i < 10 && set.TryGetFree(out string item); i++)
+        {
+            set.SetBusy(item);
+        }
+        Assert.Equal((0, 8), (set.FreeCount, set.BusyCount));
+    }
+}
