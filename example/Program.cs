@@ -1,14 +1,14 @@
 using System;
-using UnityEngine;
 
 namespace IXRANEX.Example
 {
     public static class Program
     {
-        public static void Main()
+        public static int Main()
         {
-            Host.PlayFrame();
-            Console.WriteLine($"Frame {Time.frameCount} played.");
+            var gameManager = ExampleHost.StartGame(step => Console.WriteLine($"[example] {step}"));
+            Console.WriteLine($"[example] world state: {gameManager.WorldState.GetType().Name} (child of {gameManager.WorldState.Parent.GetType().Name}), game started: {gameManager.IsGameStarted()}");
+            return gameManager.IsGameStarted() ? 0 : 1;
         }
     }
 }

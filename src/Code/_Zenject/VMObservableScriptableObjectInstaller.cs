@@ -88,7 +88,7 @@ namespace IXRANEX
 				System.Type, bool, Type, object,
 				VMSerializableScriptableObject,
 				VMSerializableScriptableObject.VMGenericFactory>().
-				FromMethod(CreateSerializableScriptableObject<VMSerializableScriptableObject>);
+				FromMethod(CreateScriptableObject<VMSerializableScriptableObject>);
 		}
 
 		protected SSOType CreateSerializableScriptableObject<SSOType>(

@@ -10,26 +10,26 @@ namespace IXRANEX
     [Serializable]
     public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, ISerializationCallbackReceiver
     {
-        [SerializeField] private List<TKey> Keys = new List<TKey>();
-        [SerializeField] private List<TValue> Values = new List<TValue>();
+        [SerializeField] private List<TKey> SerializedKeys = new List<TKey>();
+        [SerializeField] private List<TValue> SerializedValues = new List<TValue>();
 
         public void OnBeforeSerialize()
         {
-            Keys.Clear();
-            Values.Clear();
+            SerializedKeys.Clear();
+            SerializedValues.Clear();
             foreach (var pair in this)
             {
-                Keys.Add(pair.Key);
-                Values.Add(pair.Value);
+                SerializedKeys.Add(pair.Key);
+                SerializedValues.Add(pair.Value);
             }
         }
 
         public void OnAfterDeserialize()
         {
             Clear();
-            for (int i = 0; i < Math.Min(Keys.Count, Values.Count); i++)
+            for (int i = 0; i < Math.Min(SerializedKeys.Count, SerializedValues.Count); i++)
             {
-                this[Keys[i]] = Values[i];
+                this[SerializedKeys[i]] = SerializedValues[i];
             }
         }
     }
