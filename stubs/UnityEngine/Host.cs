@@ -58,7 +58,7 @@ namespace UnityEngine
             Screen.height = height;
         }
 
-        /// <summary>Makes an asset loadable through Resources.Load under its path below a Resources folder, without extension.</summary>
+        /// <summary>Makes an asset loadable through Resources.Load under its path below a Resources folder, without extension. A GameObject becomes a prefab asset: it leaves its scene, as prefabs are in none.</summary>
         public static void RegisterResource(string path, Object asset) => Resources.Register(path, asset);
 
         /// <summary>Tells whether an asset is loaded through Resources.Load and not unloaded since.</summary>

@@ -171,7 +171,11 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Object> Registered = new Dictionary<string, Object>();
 
-        internal static void Register(string path, Object asset) => Registered[path] = asset;
+        internal static void Register(string path, Object asset)
+        {
+            Registered[path] = asset;
+            (asset as GameObject)?.MoveToScene(0);
+        }
 
         static readonly HashSet<Object> Loaded = new HashSet<Object>();
 

@@ -61,6 +61,7 @@ public static class ExtensionMethods
         public void ReturnToPool(T objectToReturn)
         {
             objectToReturn.gameObject.SetActive(false);
+            Active.Remove(objectToReturn);
             if (!Pool.Contains(objectToReturn))
             {
                 Pool.Add(objectToReturn);
