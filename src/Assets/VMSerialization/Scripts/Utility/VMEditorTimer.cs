@@ -17,10 +17,15 @@ namespace IXRANEX
 
 		public void Start(float duration)
 		{
+			this.duration = duration;
+			startDate = DateTime.UtcNow;
+			endDate = startDate.AddSeconds(duration);
+			UnityEditor.EditorApplication.update += Tick;
 		}
 
 		public void Stop()
 		{
+			UnityEditor.EditorApplication.update -= Tick;
 		}
 
 		private void Tick()
