@@ -216,8 +216,8 @@ namespace UnityEngine
             {
                 case WaitForEndOfFrame:
                     return endOfFrame;
-                case Coroutine:
-                    return false;
+                case Coroutine waited:
+                    return !endOfFrame && waited.Done;
                 case AsyncOperation operation:
                     return !endOfFrame && operation.isDone;
                 default:

@@ -1,4 +1,4 @@
-// Stand-in for Zenject's DiContainer (Zenject): a small real container with bindings by type and id, cached or transient, constructor and member injection, queued injection, factories and prefab instantiation. Plain stand-in, not the product.
+// Stand-in for Zenject's DiContainer (Zenject): a small real container with bindings by type and id, cached or transient, constructor and member injection, list injection, queued injection, factories and prefab instantiation. Plain stand-in, not the product.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -102,6 +102,17 @@ namespace Zenject
             if (binding != null)
             {
                 return binding.GetInstance(this);
+            }
+            if (contractType.IsGenericType && contractType.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                // A List<T> gets every instance bound to T, as Zenject's list injection does.
+                var element = contractType.GetGenericArguments()[0];
+                var all = (System.Collections.IList)Activator.CreateInstance(contractType);
+                Bindings.Where(b => Equals(b.Id, id) && b.ContractTypes.Contains(element)).ToList().ForEach(b => all.Add(b.GetInstance(this)));
+                if (all.Count > 0 || optional)
+                {
+                    return all;
+                }
             }
             if (optional)
             {
