@@ -120,12 +120,12 @@ namespace IXRANEX.Game
 
 		public VMSerializableScriptableObject GetRoot(Type type)
 		{
-			throw new NotSupportedException();
+			return RuntimeStateByType.GetValueOrDefault(type);
 		}
 
 		public VMSerializableScriptableObject[] GetRoots()
 		{
-			throw new NotSupportedException();
+			return new List<VMSerializableScriptableObject>(RuntimeStateByType.Values).ToArray();
 		}
 
 		protected void PreInitializeManager<TRuntimeState>(VMManagerWithState<TRuntimeState> manager)
