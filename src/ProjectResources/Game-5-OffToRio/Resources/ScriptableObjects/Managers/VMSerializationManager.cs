@@ -33,15 +33,15 @@ namespace IXRANEX
             public string MainId;
             [SerializeField]
             public InstanceId2SerializeIdDictionary InstanceId2SerializeId = new InstanceId2SerializeIdDictionary();
-            [Serializable]
+            [System.Serializable]
             public class InstanceId2SerializeIdDictionary : SerializableDictionary<int, string> { };
             [SerializeField]
             public SerializeId2JsonDictionary SerializeId2Json = new SerializeId2JsonDictionary();
-            [Serializable]
+            [System.Serializable]
             public class SerializeId2JsonDictionary : SerializableDictionary<string, string> { };
             [SerializeField]
             public SerializeId2TypeDictionary SerializeId2Type = new SerializeId2TypeDictionary();
-            [Serializable]
+            [System.Serializable]
             public class SerializeId2TypeDictionary : SerializableDictionary<string, string> { };
             [SerializeField]
             public List<string> RootsId = new List<string>();
@@ -52,7 +52,7 @@ namespace IXRANEX
         {
             [SerializeField]
             public SerializeMetaDictionary Meta= new SerializeMetaDictionary();
-            [Serializable]
+            [System.Serializable]
             public class SerializeMetaDictionary : SerializableDictionary<string, string> { };
         }
 
@@ -70,7 +70,7 @@ namespace IXRANEX
         List<Component> components = new List<Component>();
         List<string> toDeserialize = new List<string>();
         GameObject[] gameObjects = new GameObject[]{};
-        [SerializeField]
+        [SerializeField, Inject(Optional = true)]
         private List<VMIMetaOwner> metaOwners;
 
         public string LastLoadRequestFileName { get; private set; }
@@ -514,6 +514,8 @@ namespace IXRANEX
 
         public void SaveData1(string Name, string fileNameForAutoSave)
         {
+            Directory.CreateDirectory(GetSaveDir());
+            SaveFile(Name, SAVE_EXTENSION);
         }
 
         public void GetQuickLoad(string quickSaveName)
@@ -1022,6 +1024,7 @@ namespace IXRANEX
 
             try
             {
+                SerializeMetaData(saveName, customSaveName, scenarioID, questID, saveType);
                 SaveData1(fileName, autoSaveName);
                 SendSaveAnalytics(scenarioID);
                 if (onSaved != null)
