@@ -680,10 +680,10 @@ namespace IXRANEX
         // ---------------------------------------------------------------------------------
         // ---------------------------------------------------------------------------------
         // ----- ВАЖНО! СЕРИАЛИЗАЦИЯ
-        [HideInInspector, JsonIgnore]
+        [HideInInspector, JsonIgnore, SerializeField]
         private VMDict Serialized;
 
-        [Serializable]
+        [System.Serializable]
         public class VMDict : SerializableDictionary<string, string> { }
 
         protected override void OnBeforeSerialize()
@@ -805,7 +805,7 @@ namespace IXRANEX
 
             foreach (var key in dictionary.Keys)
             {
-                if (dictionary[key].GetType() == typeof(List<>))
+                if (dictionary[key]?.GetType() == typeof(List<>))
                 {
                     Debug.LogError("You can't serialize List as MonoBehaviour! " + gName + " " + field.Name + " " + dictionary[key].ToString() + " " + dictionary[key].GetType().ToString() + " " + dictionary[key].GetHashCode().ToString());
                 }

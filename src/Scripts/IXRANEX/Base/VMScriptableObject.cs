@@ -16,7 +16,7 @@ namespace IXRANEX
         private bool IsDuringDestroyingChildren;
         protected bool InternalDestroy;
         
-        [Newtonsoft.Json.JsonIgnore]
+        [Newtonsoft.Json.JsonIgnore, SerializeField]
         private string SerializationID;
 
         [Newtonsoft.Json.JsonIgnore]

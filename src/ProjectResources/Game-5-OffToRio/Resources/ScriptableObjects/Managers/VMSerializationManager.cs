@@ -1328,7 +1328,7 @@ namespace IXRANEX
             }
             string id = toSerialize.GetSerializationID();
             string serialized = JsonUtility.ToJson(toSerialize);
-            Data.SerializeId2Type.Add(id, toSerialize.GetType().ToString());
+            Data.SerializeId2Type.Add(id, toSerialize.GetType().AssemblyQualifiedName);
             if (!Data.InstanceId2SerializeId.ContainsKey(toSerialize.GetInstanceID()))
             {
                 Data.InstanceId2SerializeId.Add(toSerialize.GetInstanceID(), id);
