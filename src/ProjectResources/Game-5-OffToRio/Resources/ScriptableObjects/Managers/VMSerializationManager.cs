@@ -632,6 +632,7 @@ namespace IXRANEX
                 dictionary.Clear();
                 GC.Collect();
                 GC.WaitForPendingFinalizers();
+                filesToDelete.ForEach(File.Delete);
             }
             catch (Exception e)
             {
