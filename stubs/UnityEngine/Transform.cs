@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Transform and RectTransform (Unity engine): hierarchy, sibling order, local and world placement, UI rectangles. Plain stand-in, not the product.
+// Stand-in for UnityEngine.Transform and RectTransform (Unity engine): hierarchy, sibling order, local and world placement, UI rectangles placed by anchors, pivot and anchored position. Plain stand-in, not the product.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,6 +23,12 @@ namespace UnityEngine
 
 
         public Vector3 localPosition
+        {
+            get => LocalPosition;
+            set => LocalPosition = value;
+        }
+
+        internal virtual Vector3 LocalPosition
         {
             get => m_LocalPosition;
             set => m_LocalPosition = value;
@@ -50,8 +56,8 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get => Parent == null ? m_LocalPosition : Parent.TransformPoint(m_LocalPosition);
-            set => m_LocalPosition = Parent == null ? value : Parent.InverseTransformPoint(value);
+            get => Parent == null ? LocalPosition : Parent.TransformPoint(LocalPosition);
+            set => LocalPosition = Parent == null ? value : Parent.InverseTransformPoint(value);
         }
 
         static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
@@ -105,7 +111,7 @@ namespace UnityEngine
             }
             other.Children.AddRange(Children);
             Children.ForEach(child => child.Parent = other);
-            other.m_LocalPosition = m_LocalPosition;
+            other.LocalPosition = m_LocalPosition;
             other.m_LocalRotation = m_LocalRotation;
             other.m_LocalScale = m_LocalScale;
         }
@@ -184,6 +190,37 @@ namespace UnityEngine
         }
 
         Vector2 ParentSize => Parent is RectTransform parentRect ? parentRect.rect.size : Vector2.zero;
+
+        // Unity's placement: the pivot lies anchoredPosition away from the anchor reference point, the point of the anchors' rectangle
+        // within the parent's rect that the pivot picks; localPosition follows from it, and setting localPosition or position moves anchoredPosition.
+        Vector2 AnchorReference
+        {
+            get
+            {
+                if (Parent is not RectTransform parentRect)
+                {
+                    return Vector2.zero;
+                }
+                var parentRectangle = parentRect.rect;
+                return new Vector2(parentRectangle.x + parentRectangle.width * (m_AnchorMin.x + (m_AnchorMax.x - m_AnchorMin.x) * m_Pivot.x),
+                    parentRectangle.y + parentRectangle.height * (m_AnchorMin.y + (m_AnchorMax.y - m_AnchorMin.y) * m_Pivot.y));
+            }
+        }
+
+        internal override Vector3 LocalPosition
+        {
+            get
+            {
+                var reference = AnchorReference;
+                return new Vector3(reference.x + m_AnchoredPosition.x, reference.y + m_AnchoredPosition.y, base.LocalPosition.z);
+            }
+            set
+            {
+                var reference = AnchorReference;
+                m_AnchoredPosition = new Vector2(value.x - reference.x, value.y - reference.y);
+                base.LocalPosition = value;
+            }
+        }
 
         public Rect rect
         {
