@@ -21,6 +21,8 @@ namespace IXRANEX
             transform.SetParent(parent, false);
             transform.SetAsLastSibling();
             gameObject.SetActive(true);
+            // Laid out at once, as the canvas would before drawing, so that the rectangle fits the content it now holds.
+            LayoutRebuilder.ForceRebuildLayoutImmediate(RectTransform);
         }
 
         public void Hide(RectTransform parent)
