@@ -89,7 +89,7 @@ namespace IXRANEX.UI
 				if (UseAdditionalGraphicList)
 				{
 					foreach (Graphic graphicObject in graphicData.GraphicList)
-						ChangeGraphicState(currentSelectionState, instant, graphicData, graphicObject);
+						ChangeGraphicState(state, instant, graphicData, graphicObject);
 				}
 			}
 		}
