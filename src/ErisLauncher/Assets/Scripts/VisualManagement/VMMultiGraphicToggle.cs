@@ -45,7 +45,6 @@ namespace IXRANEX.UI
 			if (group is VMToggleGroup visualManagementGroup && visualManagementGroup.UseColorForToggleGroup)
 			{
 				visualManagementGroup.RefreshIsOnVisuals(value);
-				return;
 			}
 
 			SetIsOnWithoutNotify(value);
