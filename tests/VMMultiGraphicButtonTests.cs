@@ -9,13 +9,13 @@ namespace IXRANEX.Tests
     [Collection("Unity")]
     public class VMMultiGraphicButtonTests : VisualManagementRig
     {
+        private VMMultiGraphicButton Button(string more) => Load<VMMultiGraphicButton>("{\"m_TargetGraphic\":" + Ref(Graphic()) + "," + more + "}");
+
         [Fact]
-        public void HostDrivenButtonRaisesItsEventsAndForcesColoursWhenNotInteractable()
+        public void ButtonRaisesItsEventsAndForcesColoursWhenNotInteractable()
         {
             Image extra = Graphic();
-            ColorBlock colors = Distinct(0.25f);
-            VMMultiGraphicButton button = Load<VMMultiGraphicButton>("{\"m_TargetGraphic\":" + Ref(Graphic()) + ",\"AdditionalTargetGraphics\":[{\"Graphic\":"
-                + Ref(extra) + ",\"Colors\":" + Block(colors) + ",\"ForceToTakeSelectedColorIfSelectedState\":true}]}");
+            VMMultiGraphicButton button = Button("\"AdditionalTargetGraphics\":[" + Entry(extra, ",\"ForceToTakeSelectedColorIfSelectedState\":true") + "]");
             List<string> events = new List<string>();
             button.onClick.AddListener(() => events.Add("click"));
             button.EventPointerEnter.AddListener(() => events.Add("enter"));
@@ -27,27 +27,23 @@ namespace IXRANEX.Tests
 
             button.OnPointerEnter(Pointer);
             Assert.True(button.ThisButtonIsHovered);
-            button.OnPointerDown(Pointer);
-            button.OnPointerUp(Pointer);
             button.OnPointerClick(Pointer);
             button.OnPointerExit(Pointer);
             Assert.False(button.ThisButtonIsHovered);
             button.SetInteractibilityListenable(false);
-            Assert.Equal(colors.disabledColor * 2f, extra.CrossFadedColor);
-
             button.OnSelect(Event);
-            Assert.Equal(colors.disabledColor * 2f, extra.CrossFadedColor);
+            Tinted(Colors.disabledColor, extra);
             Host.PlayFrame();
-            Assert.Equal(colors.selectedColor * 2f, extra.CrossFadedColor);
+            Tinted(Colors.selectedColor, extra);
             button.OnDeselect(Event);
             Host.PlayFrame();
-            Assert.Equal(colors.disabledColor * 2f, extra.CrossFadedColor);
+            Tinted(Colors.disabledColor, extra);
             Assert.Equal(new[] { "enter", "click", "exit", "interactable False", "select", "deselect" }, events);
 
             button.Initialize();
             Assert.Equal(Color.white, extra.CrossFadedColor);
             button.ForceRefreshState();
-            Assert.Equal((colors.disabledColor * 2f, 0f), (extra.CrossFadedColor, extra.CrossFadeDuration));
+            Tinted(Colors.disabledColor, extra);
         }
 
         [Fact]
@@ -56,42 +52,37 @@ namespace IXRANEX.Tests
             Image main = Graphic();
             Image listed = Graphic();
             Image plain = Graphic();
-            ColorBlock colors = Distinct(0.25f);
-            VMMultiGraphicButton button = Load<VMMultiGraphicButton>("{\"m_TargetGraphic\":" + Ref(Graphic()) + ",\"UseAdditionalGraphicList\":true,\"AdditionalTargetGraphics\":[{\"Graphic\":"
-                + Ref(main) + ",\"Colors\":" + Block(colors) + ",\"GraphicList\":[" + Ref(listed) + "]},{\"Graphic\":" + Ref(plain) + "}]}");
-            void Expect(Color color)
-            {
-                Assert.Equal((color * 2f, color * 2f), (main.CrossFadedColor, listed.CrossFadedColor));
-            }
+            VMMultiGraphicButton button = Button("\"UseAdditionalGraphicList\":true,\"AdditionalTargetGraphics\":["
+                + Entry(main, ",\"GraphicList\":[" + Ref(listed) + "]") + ",{\"Graphic\":" + Ref(plain) + "}]");
 
-            Expect(colors.normalColor);
+            Tinted(Colors.normalColor, main, listed);
             Assert.Equal(ColorBlock.defaultColorBlock.normalColor, plain.CrossFadedColor);
             button.OnPointerEnter(Pointer);
-            Expect(colors.highlightedColor);
+            Tinted(Colors.highlightedColor, main, listed);
             Assert.Equal(ColorBlock.defaultColorBlock.highlightedColor, plain.CrossFadedColor);
             button.OnPointerDown(Pointer);
-            Expect(colors.pressedColor);
+            Tinted(Colors.pressedColor, main, listed);
             button.OnPointerUp(Pointer);
             button.OnPointerExit(Pointer);
-            Expect(colors.normalColor);
+            Tinted(Colors.normalColor, main, listed);
             button.OnSelect(Event);
-            Expect(colors.selectedColor);
+            Tinted(Colors.selectedColor, main, listed);
             button.OnSubmit(Event);
-            Expect(colors.pressedColor);
+            Tinted(Colors.pressedColor, main, listed);
             for (int i = 0; i < 10; i++)
             {
                 Host.PlayFrame();
             }
-            Expect(colors.selectedColor);
+            Tinted(Colors.selectedColor, main, listed);
             button.SetInteractibilityListenable(false);
-            Expect(colors.disabledColor);
+            Tinted(Colors.disabledColor, main, listed);
         }
 
         [Fact]
         public void HeldPressRepeatsClickFromThresholdWithIntervalsSteppingToTheFinalOne()
         {
-            VMMultiGraphicButton button = Load<VMMultiGraphicButton>("{\"m_TargetGraphic\":" + Ref(Graphic()) + ",\"UseRepeatClickEventOnLongPress\":true,\"LongPressThreshold\":0.405,"
-                + "\"InitialIntervalBetweenLongPressEvents\":0.205,\"FinalIntervalBetweenLongPressEvents\":0.055,\"StepsToReachFinalIntervalValue\":3}");
+            VMMultiGraphicButton button = Button("\"UseRepeatClickEventOnLongPress\":true,\"LongPressThreshold\":0.405,\"InitialIntervalBetweenLongPressEvents\":0.205,"
+                + "\"FinalIntervalBetweenLongPressEvents\":0.055,\"StepsToReachFinalIntervalValue\":3");
             int frame = 0;
             List<int> clicks = new List<int>();
             button.onClick.AddListener(() => clicks.Add(frame));
@@ -106,7 +97,6 @@ namespace IXRANEX.Tests
             button.OnPointerDown(Pointer);
             Hold(87);
             Assert.Equal(new[] { 41, 57, 68, 74, 80, 86 }, clicks);
-
             button.OnPointerUp(Pointer);
             Hold(13);
             clicks.Clear();

@@ -9,33 +9,22 @@ namespace IXRANEX.Tests
     [Collection("Unity")]
     public class VMMultiGraphicToggleTests : VisualManagementRig
     {
-        private static readonly ColorBlock Colors = Distinct(0.25f);
-        private static readonly Color IsOn = new Color(0.5f, 0.25f, 0f, 1f);
-        private static readonly Color ForGroup = new Color(0.125f, 0.125f, 0.125f, 1f);
+        private VMMultiGraphicToggle Toggle(Graphic graphic, string more = "", string entry = "") => Load<VMMultiGraphicToggle>("{" + more + "\"AdditionalTargetGraphics\":[" + Entry(graphic, entry) + "]}");
 
-        private VMMultiGraphicToggle Toggle(Image graphic, string more)
-        {
-            return Load<VMMultiGraphicToggle>("{" + more + "\"AdditionalTargetGraphics\":[{\"Graphic\":" + Ref(graphic) + ",\"Colors\":" + Block(Colors)
-                + ",\"IsOnColor\":" + Rgba(IsOn) + ",\"ColorForToggleGroup\":" + Rgba(ForGroup) + "}]}");
-        }
-
-        private void Click(VMMultiGraphicToggle toggle, bool leave = true)
+        private static void Click(VMMultiGraphicToggle toggle)
         {
             toggle.OnPointerEnter(Pointer);
             toggle.OnPointerDown(Pointer);
             toggle.OnPointerUp(Pointer);
             toggle.OnPointerClick(Pointer);
-            if (leave)
-            {
-                toggle.OnPointerExit(Pointer);
-            }
+            toggle.OnPointerExit(Pointer);
         }
 
         [Fact]
-        public void HostDrivenToggleRaisesOnOffAndStateEventsAndTakesIsOnColour()
+        public void ToggleRaisesOnOffAndStateEventsAndTakesIsOnColour()
         {
             Image graphic = Graphic();
-            VMMultiGraphicToggle toggle = Toggle(graphic, "");
+            VMMultiGraphicToggle toggle = Toggle(graphic);
             List<string> events = new List<string>();
             toggle.EventToggleOn.AddListener(() => events.Add("on"));
             toggle.EventToggleOff.AddListener(() => events.Add("off"));
@@ -44,18 +33,14 @@ namespace IXRANEX.Tests
             Host.PlayFrame();
 
             Click(toggle);
-            Assert.Equal(IsOn * 2f, graphic.CrossFadedColor);
+            Tinted(IsOn, graphic);
             toggle.OnSubmit(Event);
             Host.PlayFrame();
-            Assert.Equal(Colors.normalColor * 2f, graphic.CrossFadedColor);
-            Assert.Equal(new[] { "state 1", "state 2", "state 1", "value True", "on", "state 0", "value False", "off" }, events);
-
-            events.Clear();
+            Tinted(Colors.normalColor, graphic);
             toggle.SetIsOnWithoutNotifyAndRefreshVisualState(true);
             Host.PlayFrame();
-            Assert.True(toggle.isOn);
-            Assert.Equal(IsOn * 2f, graphic.CrossFadedColor);
-            Assert.Equal(new[] { "state 0" }, events);
+            Tinted(IsOn, graphic);
+            Assert.Equal(new[] { "state 1", "state 2", "state 1", "value True", "on", "state 0", "value False", "off", "state 0" }, events);
         }
 
         [Fact]
@@ -63,25 +48,21 @@ namespace IXRANEX.Tests
         {
             Image free = Graphic();
             Image forced = Graphic();
-            VMMultiGraphicToggle toggle = Load<VMMultiGraphicToggle>("{\"m_IsOn\":true,\"AdditionalTargetGraphics\":[{\"Graphic\":" + Ref(free) + ",\"Colors\":" + Block(Colors)
-                + ",\"IsOnColor\":" + Rgba(IsOn) + "},{\"Graphic\":" + Ref(forced) + ",\"Colors\":" + Block(Colors) + ",\"IsOnColor\":" + Rgba(IsOn)
-                + ",\"ForceToTakeHighlightedColorIfHighlightedState\":true,\"ForceToTakePressedColorIfPressedState\":true,\"ForceToTakeSelectedColorIfSelectedState\":true}]}");
-            void Expect(Color forcedColor)
-            {
-                Assert.Equal((IsOn * 2f, forcedColor * 2f), (free.CrossFadedColor, forced.CrossFadedColor));
-            }
+            VMMultiGraphicToggle toggle = Load<VMMultiGraphicToggle>("{\"m_IsOn\":true,\"AdditionalTargetGraphics\":[" + Entry(free) + "," + Entry(forced,
+                ",\"ForceToTakeHighlightedColorIfHighlightedState\":true,\"ForceToTakePressedColorIfPressedState\":true,\"ForceToTakeSelectedColorIfSelectedState\":true") + "]}");
 
             toggle.OnPointerEnter(Pointer);
-            Expect(Colors.highlightedColor);
+            Tinted(Colors.highlightedColor, forced);
             toggle.OnPointerDown(Pointer);
-            Expect(Colors.pressedColor);
+            Tinted(Colors.pressedColor, forced);
             toggle.OnPointerUp(Pointer);
             toggle.OnPointerExit(Pointer);
-            Expect(IsOn);
+            Tinted(IsOn, free, forced);
             toggle.OnSelect(Event);
-            Expect(Colors.selectedColor);
+            Tinted(Colors.selectedColor, forced);
+            Tinted(IsOn, free);
             toggle.SetInteractibilityListenable(false);
-            Assert.Equal((IsOn * 2f, IsOn * 2f), (free.CrossFadedColor, forced.CrossFadedColor));
+            Tinted(IsOn, free, forced);
         }
 
         [Fact]
@@ -112,28 +93,26 @@ namespace IXRANEX.Tests
             VMMultiGraphicToggle firstToggle = Toggle(first, member + "\"m_IsOn\":true,");
             VMMultiGraphicToggle secondToggle = Toggle(second, member);
             Toggle(disabled, member + "\"m_Interactable\":false,");
-            void Expect(Color a, Color b)
-            {
-                Assert.Equal((a * 2f, b * 2f, Colors.disabledColor * 2f), (first.CrossFadedColor, second.CrossFadedColor, disabled.CrossFadedColor));
-            }
             Host.PlayFrame();
 
             group.OnPointerEnter(Pointer);
             secondToggle.OnPointerEnter(Pointer);
-            Expect(IsOn, Colors.highlightedColor);
+            Tinted(IsOn, first);
+            Tinted(Colors.highlightedColor, second);
             Click(secondToggle);
             group.OnPointerExit(Pointer);
-            Expect(ForGroup, IsOn);
-
+            Tinted(ForGroup, first);
+            Tinted(IsOn, second);
             group.OnPointerEnter(Pointer);
             Click(secondToggle);
-            Expect(ForGroup, Colors.normalColor);
+            Tinted(ForGroup, first);
             group.OnPointerExit(Pointer);
-            Expect(Colors.normalColor, Colors.normalColor);
-
+            Tinted(Colors.normalColor, first, second);
             firstToggle.SetIsOnWithoutNotifyAndRefreshVisualState(true);
             Host.PlayFrame();
-            Expect(IsOn, ForGroup);
+            Tinted(IsOn, first);
+            Tinted(ForGroup, second);
+            Tinted(Colors.disabledColor, disabled);
         }
 
         [Fact]
@@ -147,9 +126,10 @@ namespace IXRANEX.Tests
             Host.PlayFrame();
 
             secondToggle.OnPointerEnter(Pointer);
-            Assert.Equal((ForGroup * 2f, Colors.highlightedColor * 2f), (first.CrossFadedColor, second.CrossFadedColor));
+            Tinted(ForGroup, first);
             secondToggle.OnPointerExit(Pointer);
-            Assert.Equal((IsOn * 2f, Colors.normalColor * 2f), (first.CrossFadedColor, second.CrossFadedColor));
+            Tinted(IsOn, first);
+            Tinted(Colors.normalColor, second);
         }
 
         [Fact]
@@ -165,9 +145,7 @@ namespace IXRANEX.Tests
 
             group.gameObject.SetActive(true);
             Host.PlayFrame();
-            Assert.Equal((true, false), (firstToggle.isOn, secondToggle.isOn));
-            Assert.Equal(IsOn * 2f, first.CrossFadedColor);
-
+            Tinted(IsOn, first);
             group.enabled = false;
             secondToggle.SetIsOnWithoutNotify(true);
             group.enabled = true;

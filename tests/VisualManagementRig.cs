@@ -1,27 +1,35 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Xunit;
 
 namespace IXRANEX.Tests
 {
-    /// <summary>Builds UI objects the way Unity loads a scene (inspector values through JsonUtility before Awake) and destroys them after the test.</summary>
+    /// <summary>Builds UI objects as Unity loads a scene (inspector values through JsonUtility before Awake); destroys them after the test.</summary>
     public abstract class VisualManagementRig : IDisposable
     {
         protected static readonly PointerEventData Pointer = new PointerEventData();
         protected static readonly BaseEventData Event = new BaseEventData();
+        protected static readonly ColorBlock Colors = new ColorBlock
+        {
+            normalColor = new Color(0.25f, 0f, 0f, 0.5f),
+            highlightedColor = new Color(0f, 0.25f, 0f, 0.5f),
+            pressedColor = new Color(0f, 0f, 0.25f, 0.5f),
+            selectedColor = new Color(0.25f, 0.25f, 0f, 0.5f),
+            disabledColor = new Color(0f, 0.25f, 0.25f, 0.5f),
+            colorMultiplier = 2f,
+            fadeDuration = 0.25f
+        };
+        protected static readonly Color IsOn = new Color(0.5f, 0.25f, 0f, 1f);
+        protected static readonly Color ForGroup = new Color(0.125f, 0.125f, 0.125f, 1f);
         private readonly List<GameObject> Roots = new List<GameObject>();
 
-        protected Image Graphic(Transform parent = null)
+        protected Image Graphic()
         {
             Image image = new GameObject("Graphic", typeof(RectTransform)).AddComponent<Image>();
-            image.transform.SetParent(parent);
-            if (parent == null)
-            {
-                Roots.Add(image.gameObject);
-            }
+            Roots.Add(image.gameObject);
             return image;
         }
 
@@ -38,27 +46,15 @@ namespace IXRANEX.Tests
 
         protected static string Ref(UnityEngine.Object target) => "{\"instanceID\":" + target.GetInstanceID() + "}";
 
-        protected static string Rgba(Color c) => string.Format(CultureInfo.InvariantCulture, "{{\"r\":{0},\"g\":{1},\"b\":{2},\"a\":{3}}}", c.r, c.g, c.b, c.a);
+        protected static string Rgba(Color color) => JsonUtility.ToJson(color);
 
-        protected static string Block(ColorBlock b) => "{\"m_NormalColor\":" + Rgba(b.normalColor) + ",\"m_HighlightedColor\":" + Rgba(b.highlightedColor)
-            + ",\"m_PressedColor\":" + Rgba(b.pressedColor) + ",\"m_SelectedColor\":" + Rgba(b.selectedColor) + ",\"m_DisabledColor\":" + Rgba(b.disabledColor)
-            + string.Format(CultureInfo.InvariantCulture, ",\"m_ColorMultiplier\":{0},\"m_FadeDuration\":{1}}}", b.colorMultiplier, b.fadeDuration);
+        /// <summary>An additional target graphic entry with <see cref="Colors"/>, <see cref="IsOn"/> and <see cref="ForGroup"/>.</summary>
+        protected static string Entry(Graphic graphic, string more = "") => "{\"Graphic\":" + Ref(graphic) + ",\"Colors\":" + JsonUtility.ToJson(Colors)
+            + ",\"IsOnColor\":" + Rgba(IsOn) + ",\"ColorForToggleGroup\":" + Rgba(ForGroup) + more + "}";
 
-        /// <summary>A block whose five state colours differ, times a multiplier of 2.</summary>
-        protected static ColorBlock Distinct(float shade) => new ColorBlock
-        {
-            normalColor = new Color(shade, 0f, 0f, 0.5f),
-            highlightedColor = new Color(0f, shade, 0f, 0.5f),
-            pressedColor = new Color(0f, 0f, shade, 0.5f),
-            selectedColor = new Color(shade, shade, 0f, 0.5f),
-            disabledColor = new Color(0f, shade, shade, 0.5f),
-            colorMultiplier = 2f,
-            fadeDuration = 0.25f
-        };
+        /// <summary>Each graphic's cross-faded colour is the given one times the multiplier 2.</summary>
+        protected static void Tinted(Color color, params Graphic[] graphics) => Assert.All(graphics, graphic => Assert.Equal(color * 2f, graphic.CrossFadedColor));
 
-        public void Dispose()
-        {
-            Roots.ForEach(UnityEngine.Object.DestroyImmediate);
-        }
+        public void Dispose() => Roots.ForEach(UnityEngine.Object.DestroyImmediate);
     }
 }
