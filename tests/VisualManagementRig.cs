@@ -55,6 +55,10 @@ namespace IXRANEX.Tests
         /// <summary>Each graphic's cross-faded colour is the given one times the multiplier 2.</summary>
         protected static void Tinted(Color color, params Graphic[] graphics) => Assert.All(graphics, graphic => Assert.Equal(color * 2f, graphic.CrossFadedColor));
 
-        public void Dispose() => Roots.ForEach(UnityEngine.Object.DestroyImmediate);
+        public void Dispose()
+        {
+            Roots.ForEach(UnityEngine.Object.DestroyImmediate);
+            Time.timeScale = 1f;
+        }
     }
 }

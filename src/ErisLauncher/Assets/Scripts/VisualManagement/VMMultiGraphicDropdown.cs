@@ -41,7 +41,7 @@ namespace IXRANEX.UI
 				tintColor = StateColor(state, graphicData);
 				
 				if (graphicData.ForceToTakeSelectedColorIfSelectedState && state == SelectionState.Selected)
-					tintColor = graphicData.Colors.normalColor;
+					tintColor = graphicData.Colors.selectedColor;
 				else if (graphicData.ForceToTakeHighlightedColorIfHighlightedState && state == SelectionState.Highlighted)
 					tintColor = graphicData.Colors.highlightedColor;
 

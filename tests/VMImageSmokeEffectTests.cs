@@ -1,0 +1,50 @@
+using IXRANEX.Effects;
+using UnityEngine;
+using Xunit;
+
+namespace IXRANEX.Tests
+{
+    [Collection("Unity")]
+    public class VMImageSmokeEffectTests : VisualManagementRig
+    {
+        private static readonly int ProgressId = Shader.PropertyToID("Progress");
+        private readonly Material Material = new Material();
+
+        private VMImageSmokeEffect Effect(string more, float startSlope, float endSlope) => Load<VMImageSmokeEffect>("{" + more + "\"Duration\":2,\"TargetMaterial\":" + Ref(Material)
+            + ",\"ProgressCurve\":" + JsonUtility.ToJson(new AnimationCurve(new Keyframe(0f, 0f, startSlope, startSlope), new Keyframe(1f, 1f, endSlope, endSlope))) + "}");
+
+        private void Frames(VMImageSmokeEffect effect, params float[] expected)
+        {
+            foreach (float value in expected)
+            {
+                Host.PlayFrame(0.5f);
+                Assert.Equal(value, Material.GetFloat(ProgressId), 5);
+            }
+        }
+
+        [Fact]
+        public void RestartRunsTheCurveOverDurationOnUnscaledTimeUntilPausedOrStopped()
+        {
+            VMImageSmokeEffect effect = Effect("", 0f, 2f);
+            Time.timeScale = 0f;
+            effect.Restart();
+            Assert.Equal(0f, Material.GetFloat(ProgressId));
+            Frames(effect, 0.0625f, 0.25f);
+            effect.Pause();
+            Frames(effect, 0.25f);
+            effect.Unpause();
+            Frames(effect, 0.5625f, 1f, 1f);
+            effect.Stop();
+            Frames(effect, 0f);
+        }
+
+        [Fact]
+        public void RevertStartsFromOneAndPeriodicityTurnsBackAtTheRangeEnds()
+        {
+            VMImageSmokeEffect effect = Effect("\"Revert\":true,\"Periodicity\":true,\"PeriodicityRange\":{\"x\":0.25,\"y\":0.75},", 1f, 1f);
+            effect.Restart();
+            Assert.Equal(1f, Material.GetFloat(ProgressId));
+            Frames(effect, 0.75f, 0.5f, 0.25f, 0.5f, 0.75f, 0.5f);
+        }
+    }
+}
