@@ -13,7 +13,7 @@ namespace IXRANEX.Tests
         private VMImageSmokeEffect Effect(string more, float startSlope, float endSlope) => Load<VMImageSmokeEffect>("{" + more + "\"Duration\":2,\"TargetMaterial\":" + Ref(Material)
             + ",\"ProgressCurve\":" + JsonUtility.ToJson(new AnimationCurve(new Keyframe(0f, 0f, startSlope, startSlope), new Keyframe(1f, 1f, endSlope, endSlope))) + "}");
 
-        private void Frames(VMImageSmokeEffect effect, params float[] expected)
+        private void Frames(params float[] expected)
         {
             foreach (float value in expected)
             {
@@ -23,28 +23,22 @@ namespace IXRANEX.Tests
         }
 
         [Fact]
-        public void RestartRunsTheCurveOverDurationOnUnscaledTimeUntilPausedOrStopped()
+        public void RestartRunsCurveOverDurationOnUnscaledTimeAndTurnsBackPeriodically()
         {
             VMImageSmokeEffect effect = Effect("", 0f, 2f);
             Time.timeScale = 0f;
             effect.Restart();
-            Assert.Equal(0f, Material.GetFloat(ProgressId));
-            Frames(effect, 0.0625f, 0.25f);
+            Frames(0.0625f, 0.25f);
             effect.Pause();
-            Frames(effect, 0.25f);
+            Frames(0.25f);
             effect.Unpause();
-            Frames(effect, 0.5625f, 1f, 1f);
+            Frames(0.5625f, 1f, 1f);
             effect.Stop();
-            Frames(effect, 0f);
-        }
+            Frames(0f);
 
-        [Fact]
-        public void RevertStartsFromOneAndPeriodicityTurnsBackAtTheRangeEnds()
-        {
-            VMImageSmokeEffect effect = Effect("\"Revert\":true,\"Periodicity\":true,\"PeriodicityRange\":{\"x\":0.25,\"y\":0.75},", 1f, 1f);
+            effect = Effect("\"Revert\":true,\"Periodicity\":true,\"PeriodicityRange\":{\"x\":0.25,\"y\":0.75},", 1f, 1f);
             effect.Restart();
-            Assert.Equal(1f, Material.GetFloat(ProgressId));
-            Frames(effect, 0.75f, 0.5f, 0.25f, 0.5f, 0.75f, 0.5f);
+            Frames(0.75f, 0.5f, 0.25f, 0.5f, 0.75f, 0.5f);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace IXRANEX.Tests
         private VMMultiGraphicButton Button(string more) => Load<VMMultiGraphicButton>("{\"m_TargetGraphic\":" + Ref(Graphic()) + "," + more + "}");
 
         [Fact]
-        public void ButtonRaisesItsEventsAndForcesColoursWhenNotInteractable()
+        public void ButtonRaisesItsEventsAndForcesColoursWhenDisabled()
         {
             Image extra = Graphic();
             VMMultiGraphicButton button = Button("\"AdditionalTargetGraphics\":[" + Entry(extra, ",\"ForceToTakeSelectedColorIfSelectedState\":true") + "]");
@@ -32,22 +32,22 @@ namespace IXRANEX.Tests
             Assert.False(button.ThisButtonIsHovered);
             button.SetInteractibilityListenable(false);
             button.OnSelect(Event);
-            Tinted(Colors.disabledColor, extra);
+            Tinted(Disabled, extra);
             Host.PlayFrame();
-            Tinted(Colors.selectedColor, extra);
+            Tinted(Selected, extra);
             button.OnDeselect(Event);
             Host.PlayFrame();
-            Tinted(Colors.disabledColor, extra);
+            Tinted(Disabled, extra);
             Assert.Equal(new[] { "enter", "click", "exit", "interactable False", "select", "deselect" }, events);
 
             button.Initialize();
             Assert.Equal(Color.white, extra.CrossFadedColor);
             button.ForceRefreshState();
-            Tinted(Colors.disabledColor, extra);
+            Tinted(Disabled, extra);
         }
 
         [Fact]
-        public void EachStateTintsTheGraphicAndItsListWithTheBlockColourTimesMultiplier()
+        public void EachStateTintsGraphicAndListWithBlockColour()
         {
             Image main = Graphic();
             Image listed = Graphic();
@@ -55,31 +55,31 @@ namespace IXRANEX.Tests
             VMMultiGraphicButton button = Button("\"UseAdditionalGraphicList\":true,\"AdditionalTargetGraphics\":["
                 + Entry(main, ",\"GraphicList\":[" + Ref(listed) + "]") + ",{\"Graphic\":" + Ref(plain) + "}]");
 
-            Tinted(Colors.normalColor, main, listed);
+            Tinted(Normal, main, listed);
             Assert.Equal(ColorBlock.defaultColorBlock.normalColor, plain.CrossFadedColor);
             button.OnPointerEnter(Pointer);
-            Tinted(Colors.highlightedColor, main, listed);
+            Tinted(Highlighted, main, listed);
             Assert.Equal(ColorBlock.defaultColorBlock.highlightedColor, plain.CrossFadedColor);
             button.OnPointerDown(Pointer);
-            Tinted(Colors.pressedColor, main, listed);
+            Tinted(Pressed, main, listed);
             button.OnPointerUp(Pointer);
             button.OnPointerExit(Pointer);
-            Tinted(Colors.normalColor, main, listed);
+            Tinted(Normal, main, listed);
             button.OnSelect(Event);
-            Tinted(Colors.selectedColor, main, listed);
+            Tinted(Selected, main, listed);
             button.OnSubmit(Event);
-            Tinted(Colors.pressedColor, main, listed);
+            Tinted(Pressed, main, listed);
             for (int i = 0; i < 10; i++)
             {
                 Host.PlayFrame();
             }
-            Tinted(Colors.selectedColor, main, listed);
+            Tinted(Selected, main, listed);
             button.SetInteractibilityListenable(false);
-            Tinted(Colors.disabledColor, main, listed);
+            Tinted(Disabled, main, listed);
         }
 
         [Fact]
-        public void HeldPressRepeatsClickFromThresholdWithIntervalsSteppingToTheFinalOne()
+        public void HeldPressRepeatsClickAtIntervalsSteppingToFinal()
         {
             VMMultiGraphicButton button = Button("\"UseRepeatClickEventOnLongPress\":true,\"LongPressThreshold\":0.405,\"InitialIntervalBetweenLongPressEvents\":0.205,"
                 + "\"FinalIntervalBetweenLongPressEvents\":0.055,\"StepsToReachFinalIntervalValue\":3");

@@ -23,19 +23,19 @@ namespace IXRANEX.Tests
             dropdown.EventChangeInteractibility += value => interactable = value;
             Host.PlayFrame();
 
-            Tinted(Colors.normalColor, free, forced);
+            Tinted(Normal, free, forced);
             dropdown.OnPointerEnter(Pointer);
-            Tinted(Colors.highlightedColor, free, forced);
+            Tinted(Highlighted, free, forced);
             dropdown.OnPointerDown(Pointer);
-            Tinted(Colors.pressedColor, free, forced);
+            Tinted(Pressed, free, forced);
             dropdown.OnPointerUp(Pointer);
             dropdown.OnPointerExit(Pointer);
-            Tinted(Colors.normalColor, free, forced);
+            Tinted(Normal, free, forced);
             Assert.Equal((1, 1), (enter.Calls, exit.Calls));
             dropdown.OnSelect(Event);
-            Tinted(Colors.selectedColor, free, forced);
+            Tinted(Selected, free, forced);
             dropdown.SetInteractibilityListenable(false);
-            Tinted(Colors.disabledColor, free, forced);
+            Tinted(Disabled, free, forced);
             Assert.False(interactable);
         }
     }

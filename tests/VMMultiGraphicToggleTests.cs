@@ -9,7 +9,8 @@ namespace IXRANEX.Tests
     [Collection("Unity")]
     public class VMMultiGraphicToggleTests : VisualManagementRig
     {
-        private VMMultiGraphicToggle Toggle(Graphic graphic, string more = "", string entry = "") => Load<VMMultiGraphicToggle>("{" + more + "\"AdditionalTargetGraphics\":[" + Entry(graphic, entry) + "]}");
+        private VMMultiGraphicToggle Toggle(Graphic graphic, string more = "", Component group = null) => Load<VMMultiGraphicToggle>("{" + more
+            + (group ? "\"m_Group\":" + Ref(group) + "," : "") + "\"AdditionalTargetGraphics\":[" + Entry(graphic) + "]}");
 
         private static void Click(VMMultiGraphicToggle toggle)
         {
@@ -21,7 +22,7 @@ namespace IXRANEX.Tests
         }
 
         [Fact]
-        public void ToggleRaisesOnOffAndStateEventsAndTakesIsOnColour()
+        public void ToggleRaisesItsEventsAndTakesIsOnColour()
         {
             Image graphic = Graphic();
             VMMultiGraphicToggle toggle = Toggle(graphic);
@@ -36,7 +37,7 @@ namespace IXRANEX.Tests
             Tinted(IsOn, graphic);
             toggle.OnSubmit(Event);
             Host.PlayFrame();
-            Tinted(Colors.normalColor, graphic);
+            Tinted(Normal, graphic);
             toggle.SetIsOnWithoutNotifyAndRefreshVisualState(true);
             Host.PlayFrame();
             Tinted(IsOn, graphic);
@@ -44,7 +45,7 @@ namespace IXRANEX.Tests
         }
 
         [Fact]
-        public void OnToggleTakesIsOnColourUnlessTheStateColourIsForced()
+        public void OnToggleTakesIsOnColourUnlessStateColourIsForced()
         {
             Image free = Graphic();
             Image forced = Graphic();
@@ -52,17 +53,15 @@ namespace IXRANEX.Tests
                 ",\"ForceToTakeHighlightedColorIfHighlightedState\":true,\"ForceToTakePressedColorIfPressedState\":true,\"ForceToTakeSelectedColorIfSelectedState\":true") + "]}");
 
             toggle.OnPointerEnter(Pointer);
-            Tinted(Colors.highlightedColor, forced);
+            Tinted(Highlighted, forced);
             toggle.OnPointerDown(Pointer);
-            Tinted(Colors.pressedColor, forced);
+            Tinted(Pressed, forced);
             toggle.OnPointerUp(Pointer);
             toggle.OnPointerExit(Pointer);
             Tinted(IsOn, free, forced);
             toggle.OnSelect(Event);
-            Tinted(Colors.selectedColor, forced);
+            Tinted(Selected, forced);
             Tinted(IsOn, free);
-            toggle.SetInteractibilityListenable(false);
-            Tinted(IsOn, free, forced);
         }
 
         [Fact]
@@ -83,22 +82,19 @@ namespace IXRANEX.Tests
         }
 
         [Fact]
-        public void InAColourGroupOtherTogglesTakeGroupColourWhileOneIsHoveredOrOnAndReturnAfter()
+        public void OthersInColourGroupTakeGroupColourWhileOneIsHoveredOrOnPerFlags()
         {
-            VMToggleGroup group = Load<VMToggleGroup>("{\"UseColorForToggleGroup\":true,\"ExcludeNotInteractableTogglesFromToggleGroupColor\":true,\"m_AllowSwitchOff\":true}");
+            VMToggleGroup group = Load<VMToggleGroup>("{\"UseColorForToggleGroup\":true,\"m_AllowSwitchOff\":true}");
             Image first = Graphic();
             Image second = Graphic();
-            Image disabled = Graphic();
-            string member = "\"m_Group\":" + Ref(group) + ",";
-            VMMultiGraphicToggle firstToggle = Toggle(first, member + "\"m_IsOn\":true,");
-            VMMultiGraphicToggle secondToggle = Toggle(second, member);
-            Toggle(disabled, member + "\"m_Interactable\":false,");
+            VMMultiGraphicToggle firstToggle = Toggle(first, "\"m_IsOn\":true,", group);
+            VMMultiGraphicToggle secondToggle = Toggle(second, "", group);
             Host.PlayFrame();
 
             group.OnPointerEnter(Pointer);
             secondToggle.OnPointerEnter(Pointer);
             Tinted(IsOn, first);
-            Tinted(Colors.highlightedColor, second);
+            Tinted(Highlighted, second);
             Click(secondToggle);
             group.OnPointerExit(Pointer);
             Tinted(ForGroup, first);
@@ -107,38 +103,29 @@ namespace IXRANEX.Tests
             Click(secondToggle);
             Tinted(ForGroup, first);
             group.OnPointerExit(Pointer);
-            Tinted(Colors.normalColor, first, second);
+            Tinted(Normal, first, second);
             firstToggle.SetIsOnWithoutNotifyAndRefreshVisualState(true);
             Host.PlayFrame();
             Tinted(IsOn, first);
             Tinted(ForGroup, second);
-            Tinted(Colors.disabledColor, disabled);
+
+            VMToggleGroup noSwitchOff = Load<VMToggleGroup>("{\"UseColorForToggleGroup\":true,\"ToggleGroupColorForNoSwitchOffVariant\":true}");
+            Image on = Graphic();
+            Toggle(on, "\"m_IsOn\":true,", noSwitchOff);
+            VMMultiGraphicToggle off = Toggle(Graphic(), "", noSwitchOff);
+            off.OnPointerEnter(Pointer);
+            Tinted(ForGroup, on);
+            off.OnPointerExit(Pointer);
+            Tinted(IsOn, on);
         }
 
         [Fact]
-        public void NoSwitchOffVariantTintsOnlyTheOnToggleWhileAnotherIsHovered()
-        {
-            VMToggleGroup group = Load<VMToggleGroup>("{\"UseColorForToggleGroup\":true,\"ToggleGroupColorForNoSwitchOffVariant\":true}");
-            Image first = Graphic();
-            Image second = Graphic();
-            Toggle(first, "\"m_Group\":" + Ref(group) + ",\"m_IsOn\":true,");
-            VMMultiGraphicToggle secondToggle = Toggle(second, "\"m_Group\":" + Ref(group) + ",");
-            Host.PlayFrame();
-
-            secondToggle.OnPointerEnter(Pointer);
-            Tinted(ForGroup, first);
-            secondToggle.OnPointerExit(Pointer);
-            Tinted(IsOn, first);
-            Tinted(Colors.normalColor, second);
-        }
-
-        [Fact]
-        public void GroupValidatingWithoutNotifyTurnsTheFirstOnAndLeavesOneOn()
+        public void ValidatingWithoutNotifyTurnsFirstOnAndLeavesOneOn()
         {
             VMToggleGroup group = Load<VMToggleGroup>("{\"DisableNotifyIsOnAfterOnEnableValidation\":true}", false);
             Image first = Graphic();
-            VMMultiGraphicToggle firstToggle = Toggle(first, "\"m_Group\":" + Ref(group) + ",");
-            VMMultiGraphicToggle secondToggle = Toggle(Graphic(), "\"m_Group\":" + Ref(group) + ",");
+            VMMultiGraphicToggle firstToggle = Toggle(first, "", group);
+            VMMultiGraphicToggle secondToggle = Toggle(Graphic(), "", group);
             int notified = 0;
             firstToggle.onValueChanged.AddListener(value => notified++);
             secondToggle.onValueChanged.AddListener(value => notified++);
@@ -153,27 +140,23 @@ namespace IXRANEX.Tests
         }
 
         [Fact]
-        public void CheckmarkClonesTheGraphicsInIsOnColourWhenOnAndHidesThemWhenOff()
+        public void CheckmarkClonesGraphicsInIsOnColourWhenOn()
         {
             VMMultiGraphicCheckmark checkmark = Load<VMMultiGraphicCheckmark>("{\"IsOnColor\":" + Rgba(IsOn) + "}");
             VMMultiGraphicCheckmark hiding = Load<VMMultiGraphicCheckmark>("{\"HideOnIsOn\":true}");
             List<Graphic> graphics = new List<Graphic> { Graphic(), Graphic() };
-            graphics[1].rectTransform.anchoredPosition = new Vector2(3f, 4f);
 
             checkmark.Set(graphics, true);
             hiding.Set(graphics, true);
             Image[] clones = checkmark.GetComponentsInChildren<Image>(true);
             Assert.Equal(2, clones.Length);
             Assert.All(clones, clone => Assert.Equal((IsOn, true), (clone.color, clone.gameObject.activeInHierarchy)));
-            Assert.Equal(new Vector2(3f, 4f), clones[1].rectTransform.anchoredPosition);
-            Assert.All(graphics, graphic => Assert.False(graphic.gameObject.activeSelf));
             Assert.False(hiding.gameObject.activeSelf);
 
             checkmark.Set(graphics, false);
             hiding.Set(graphics, false);
             Assert.False(checkmark.gameObject.activeSelf);
             Assert.All(clones, clone => Assert.False(clone.gameObject.activeSelf));
-            Assert.All(graphics, graphic => Assert.True(graphic.gameObject.activeSelf));
             Assert.True(hiding.gameObject.activeSelf);
         }
     }

@@ -12,13 +12,18 @@ namespace IXRANEX.Tests
     {
         protected static readonly PointerEventData Pointer = new PointerEventData();
         protected static readonly BaseEventData Event = new BaseEventData();
+        protected static readonly Color Normal = new Color(0.25f, 0f, 0f, 0.5f);
+        protected static readonly Color Highlighted = new Color(0f, 0.25f, 0f, 0.5f);
+        protected static readonly Color Pressed = new Color(0f, 0f, 0.25f, 0.5f);
+        protected static readonly Color Selected = new Color(0.25f, 0.25f, 0f, 0.5f);
+        protected static readonly Color Disabled = new Color(0f, 0.25f, 0.25f, 0.5f);
         protected static readonly ColorBlock Colors = new ColorBlock
         {
-            normalColor = new Color(0.25f, 0f, 0f, 0.5f),
-            highlightedColor = new Color(0f, 0.25f, 0f, 0.5f),
-            pressedColor = new Color(0f, 0f, 0.25f, 0.5f),
-            selectedColor = new Color(0.25f, 0.25f, 0f, 0.5f),
-            disabledColor = new Color(0f, 0.25f, 0.25f, 0.5f),
+            normalColor = Normal,
+            highlightedColor = Highlighted,
+            pressedColor = Pressed,
+            selectedColor = Selected,
+            disabledColor = Disabled,
             colorMultiplier = 2f,
             fadeDuration = 0.25f
         };
@@ -48,11 +53,10 @@ namespace IXRANEX.Tests
 
         protected static string Rgba(Color color) => JsonUtility.ToJson(color);
 
-        /// <summary>An additional target graphic entry with <see cref="Colors"/>, <see cref="IsOn"/> and <see cref="ForGroup"/>.</summary>
         protected static string Entry(Graphic graphic, string more = "") => "{\"Graphic\":" + Ref(graphic) + ",\"Colors\":" + JsonUtility.ToJson(Colors)
             + ",\"IsOnColor\":" + Rgba(IsOn) + ",\"ColorForToggleGroup\":" + Rgba(ForGroup) + more + "}";
 
-        /// <summary>Each graphic's cross-faded colour is the given one times the multiplier 2.</summary>
+        /// <summary>Each graphic's cross-faded colour is the given one times the block's multiplier.</summary>
         protected static void Tinted(Color color, params Graphic[] graphics) => Assert.All(graphics, graphic => Assert.Equal(color * 2f, graphic.CrossFadedColor));
 
         public void Dispose()
