@@ -20,11 +20,12 @@ namespace IXRANEX.Tests
         [Fact]
         public void TicksFromZeroToOneOnEditorUpdatesThenStops()
         {
-            Timer.Start(0.2f);
-            for (int frame = 0; frame < 2000 && !Progress.Contains(1f); frame++)
+            Timer.Start(1f);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (clock.ElapsedMilliseconds < 10000 && !Progress.Contains(1f))
             {
                 Host.PlayFrame();
-                Thread.Sleep(1);
+                Thread.Sleep(5);
             }
             int ticks = Progress.Count;
             Host.PlayFrame();
