@@ -1,11 +1,11 @@
-using System;
 using UnityEngine;
 
 namespace IXRANEX
 {
     public class VMUIManager : MonoBehaviour
     {
-        [Serializable]
+        // System's attribute: inside IXRANEX, [Serializable] names IXRANEX.SerializableAttribute, which Unity ignores.
+        [System.Serializable]
         public class UIDefaults
         {
             public bool AutoScroll = true;
