@@ -83,7 +83,7 @@ namespace IXRANEX
 
             for (int i = 0; i < properties.Count; i++)
             {
-                if (i != 0) debugText += Environment.NewLine;
+                debugText += Environment.NewLine;
                 debugText += string.Format("{0}:   {1}", properties[i].Name, properties[i].GetValue(@object));
             }
 

@@ -1,0 +1,39 @@
+using UnityEngine;
+using Xunit;
+
+namespace IXRANEX.Tests;
+
+[VMDebugInspectable]
+public class InspectedUnit : MonoBehaviour
+{
+    [VMDebugInspectField] public UnitStats Stats = new UnitStats();
+    public int NotInspected = 1;
+}
+
+public class UnitStats
+{
+    public int Health = 5;
+    public int Armour = 2;
+    public string Name => "Orc";
+}
+
+[Collection("Unity")]
+public class DebugTooltipTests
+{
+    [Fact]
+    public void HoveringAnInspectableObjectWritesItsInspectedFieldsIntoTheDebugText()
+    {
+        GameObject unit = null;
+        using var rig = new TooltipRig("'DebugTooltipActive':true", scene =>
+        {
+            unit = TooltipRig.Ui(scene, "Unit").gameObject;
+            unit.AddComponent<InspectedUnit>();
+            TooltipRig.Ui(scene, "Debug Tooltips").gameObject.AddComponent<VMDebugTooltipManager>();
+        });
+        Assert.NotNull(unit.GetComponent<VMTooltip>());
+        Assert.Null(rig.Canvas.GetComponent<VMTooltip>());
+        TooltipRig.Hover(unit.transform);
+        Assert.True(rig.DebugText.gameObject.activeSelf);
+        Assert.Equal("DEBUG:\n\nIXRANEX.Tests.InspectedUnit\n\nHealth:   5\nArmour:   2\nName:   Orc", rig.DebugText.text);
+    }
+}
