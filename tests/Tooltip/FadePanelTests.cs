@@ -52,7 +52,7 @@ public class FadePanelTests
         Assert.Equal(1f, group.alpha);
         panel.ForceHideImmediate();
         panel.Show(true, 0f, false);
-        Assert.Equal(1f, group.alpha);
+        Assert.Equal((1f, false), (group.alpha, panel.IsDuringShowing()));
     }
 
     [Fact]
