@@ -108,7 +108,7 @@ namespace UnityEngine
             {
                 Awoken = true;
                 Messages.Send(this, "Awake");
-                if (IsDestroyed)
+                if (IsDestroyed || !gameObject.activeInHierarchy)
                 {
                     return;
                 }

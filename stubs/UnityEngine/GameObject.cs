@@ -140,10 +140,6 @@ namespace UnityEngine
 
         internal void PropagateActiveChange(bool nowActive)
         {
-            if (!ActiveSelf)
-            {
-                return;
-            }
             foreach (var component in Components.ToList())
             {
                 if (nowActive)
@@ -155,7 +151,7 @@ namespace UnityEngine
                     component.OnHierarchyDeactivated();
                 }
             }
-            foreach (var child in transform.Children.ToList())
+            foreach (var child in transform.Children.Where(c => c.gameObject.activeSelf).ToList())
             {
                 child.gameObject.PropagateActiveChange(nowActive);
             }

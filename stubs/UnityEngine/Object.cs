@@ -154,7 +154,7 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfType(Type type)
         {
-            return GetLiveObjects().Where(o => type.IsInstanceOfType(o) && (o is not Component c || c.gameObject.activeInHierarchy)).ToArray();
+            return GetLiveObjects().Where(o => type.IsInstanceOfType(o) && (o is GameObject g ? g.activeInHierarchy : o is not Component c || c.gameObject.activeInHierarchy)).ToArray();
         }
     }
 }

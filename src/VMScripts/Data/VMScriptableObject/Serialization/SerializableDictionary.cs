@@ -7,7 +7,7 @@ namespace IXRANEX
     /// <summary>
     /// A Dictionary that Unity's serializer saves, as two lists of keys and values.
     /// </summary>
-    [Serializable]
+    [System.Serializable]
     public class SerializableDictionary<TKey, TValue> : Dictionary<TKey, TValue>, ISerializationCallbackReceiver
     {
         [SerializeField] private List<TKey> SerializedKeys = new List<TKey>();
