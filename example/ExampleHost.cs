@@ -15,7 +15,7 @@ namespace IXRANEX.Example
     {
         public const string ManagerJson = "{\"<MainScene>k__BackingField\":\"Main\",\"<GameScenes>k__BackingField\":[\"Boot\",\"Main\",\"Hud\"]}";
 
-        public static ExampleGameManager StartGame(Action<string> report, int maxFrames = 100)
+        public static ExampleGameManager StartGame(Action<string> report, int maxFrames = 100, Action<DiContainer> beforeStart = null)
         {
             Host.SetScenes("Boot", "Main", "Hud");
             var container = new DiContainer();
@@ -23,6 +23,7 @@ namespace IXRANEX.Example
             container.Inject(installer);
             installer.InstallBindings();
             container.ResolveRoots();
+            beforeStart?.Invoke(container);
 
             var gameManager = installer.GameManager;
             JsonUtility.FromJsonOverwrite(ManagerJson, gameManager);

@@ -33,6 +33,31 @@ public class GameStartTests
     }
 
     [Fact]
+    public void AShownLoadingScreenIsHiddenBeforeTheGameStarts()
+    {
+        var steps = new List<string>();
+        VMLoadingScreenManager loadingScreen = null;
+        var gameManager = ExampleHost.StartGame(steps.Add, 20, container =>
+        {
+            loadingScreen = (VMLoadingScreenManager)container.Resolve<VMILoadingScreenManager>();
+            loadingScreen.OnHide += () => steps.Add("hide");
+            loadingScreen.Show(null);
+        });
+
+        Assert.False(gameManager.IsGameStarted());
+        loadingScreen.OnHidden();
+
+        Assert.True(gameManager.IsGameStarted());
+        Assert.False(loadingScreen.IsActive);
+        Assert.Equal(new[]
+        {
+            "boot scene loaded", "scene loaded, active scene: Main", "scene loaded, active scene: Main",
+            "managers initialized", "game initialized", "game controller late-initialized", "game late-initialized",
+            "hide", "game started"
+        }, steps);
+    }
+
+    [Fact]
     public void LoadingScreenShowsAndHidesWithItsCallbacks()
     {
         var loadingScreen = ScriptableObject.CreateInstance<VMLoadingScreenManager>();

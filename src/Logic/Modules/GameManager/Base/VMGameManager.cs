@@ -20,6 +20,7 @@ namespace IXRANEX.Game
 		public event Action EventGameStarted;
 
 		private Commands.VMStartGameCommand StartGameCommand;
+		[Inject(Optional = true)] private LoadingScreen.VMILoadingScreenManager LoadingScreenManager;
 		[field:SerializeField] public string MainScene { get; private set; }
 		[field:SerializeField] public List<string> GameScenes { get; private set; }
 
@@ -174,7 +175,7 @@ namespace IXRANEX.Game
 
 		public bool HasActiveLoadingScreen()
 		{
-			return false;
+			return LoadingScreenManager != null && LoadingScreenManager.IsActive;
 		}
 	}
 }
