@@ -351,6 +351,36 @@ public class SaveGameTests : IDisposable
     }
 
     [Fact]
+    public void ASecondSaveWhileOneRunsIsRefused()
+    {
+        var game = StartGame();
+        bool saved = false;
+        game.Serialization.Save("One", "", "", "", ESaveType.NormalSave, () => saved = true, game.Hero);
+        game.Serialization.Save("Two", "", "", "", ESaveType.NormalSave, null, game.Item(1));
+        PlayUntil(() => saved);
+        Host.PlayFrame();
+
+        var file = Assert.Single(Directory.GetFiles(SaveDir));
+        Assert.Contains("One_", file);
+        var text = File.ReadAllText(file);
+        Assert.Contains($"\"RootsId\":[\"{game.Hero.GetSerializationID()}\"]", text);
+    }
+
+    [Fact]
+    public void EachLoadStartsAfreshSoTheLaterSaveWins()
+    {
+        var first = StartGame();
+        first.Hero.Weapon = first.Item(12);
+        var early = Save(first, "Early");
+        first.Hero.Weapon.Power = 30;
+        var late = Save(first, "Late");
+
+        var second = StartGame();
+        Assert.Equal(12, Load(second, early).Weapon.Power);
+        Assert.Equal(30, Load(second, late).Weapon.Power);
+    }
+
+    [Fact]
     public void SnapshotRestoresAnObjectAndItsReferencesInMemory()
     {
         var game = StartGame();
@@ -369,7 +399,7 @@ public class SaveGameTests : IDisposable
         Assert.Equal(3, hero.Gold);
         Assert.Equal(4, hero.Weapon.Power);
 
-        var copy = (SaveHero)manager.Load(data.SerializeId2Json[data.MainId], typeof(SaveHero));
+        var copy = (SaveHero)manager.Load(manager.Save(hero), typeof(SaveHero));
         Assert.NotSame(hero, copy);
         Assert.Equal(3, copy.Gold);
         Assert.Equal(4, copy.Weapon.Power);

@@ -917,7 +917,7 @@ namespace IXRANEX
             }
             Saving = false;
             
-            return serializedData;
+            return toFile ? serializedData : result;
         }
 
         private void SerializeMetaData(string saveName, string customSaveName, string scenarioID, string questID, ESaveType saveType )
@@ -1054,7 +1054,6 @@ namespace IXRANEX
         public void Save(string saveName, string customSaveName, string scenarioID, string questID, ESaveType saveType, Action onSaved, params VMSerializableScriptableObject[] roots  )
         {
 
-            Controller.StartCoroutine(CoroutineSave( saveName, customSaveName,  scenarioID,  questID,  saveType, onSaved, roots  ));
             if (!Saving)
             {
                 try
@@ -1074,6 +1073,8 @@ namespace IXRANEX
         {
             Loading = true;
             AfterDeserializeList.Clear();
+            Deserialized.Clear();
+            NotifyWhenDeserialized.Clear();
             JsonUtility.FromJsonOverwrite(Data.SerializeId2Json[serializedId], objectToOverwrite);
             DoLoad();
             Loading = false;
@@ -1084,6 +1085,8 @@ namespace IXRANEX
         {
             Loading = true;
             AfterDeserializeList.Clear();
+            Deserialized.Clear();
+            NotifyWhenDeserialized.Clear();
             foreach (string root in Data.RootsId)
             {
                 // we overwrite roots
@@ -1110,6 +1113,8 @@ namespace IXRANEX
         {
             Loading = true;
             AfterDeserializeList.Clear();
+            Deserialized.Clear();
+            NotifyWhenDeserialized.Clear();
             var scriptableObject= GenericFactory.Create(type, false, type, null);
             JsonUtility.FromJsonOverwrite(serializedObject, scriptableObject);
             DoLoad();
