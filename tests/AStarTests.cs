@@ -32,6 +32,21 @@ public class AStarTests
     }
 
     [Fact]
+    public void FinalCostMultiplierScalesTheWeightOfBothHalfSteps()
+    {
+        var astar = new GridAStar(1);
+        var grid = new Grid(astar.ThreadsToUse, ".m.");
+        var output = GridPath.Create();
+        output.FinalCostMultiplier = 2f;
+
+        astar.FindAPath(grid[0, 0], grid[2, 0], output, true);
+
+        // Each half: half the distance (1) plus half the weight (2, mud 5) doubled.
+        Assert.Equal(new[] { 3f, 9f, 15f, 18f }, output.PathCosts);
+        Assert.Equal(18f, output.PathValue, 3);
+    }
+
+    [Fact]
     public void StartAtGoalGivesThatNodeAndWalledOffGoalNone()
     {
         var astar = new GridAStar(1);
@@ -213,7 +228,7 @@ public sealed class GridNode : VMAStarNode<GridNode, GridPath>
         Z = z;
         Height = char.IsDigit(tile) ? tile - '0' : 0f;
         Blocked = tile == '#';
-        Weight = 2f;
+        Weight = tile == 'm' ? 5f : 2f;
     }
 
     public override Vector3 Position => new Vector3(X * 2f, Height, Z * 2f);

@@ -39,4 +39,18 @@ public class RandomTests
         var next = Enumerable.Range(0, rest.Count).Select(_ => random.NextRandom()).OrderBy(v => v).ToList();
         Assert.Equal(rest, next);
     }
+
+    [Fact]
+    public void ChangeRangeToADisjointRangeStartsANewCycle()
+    {
+        for (int seed = 1; seed <= 5; seed++)
+        {
+            UnityEngine.Random.InitState(seed);
+            IVMRandom random = VMRandom.CreateRandom<VMRandomWithoutDuplicates>(10, 16);
+            Enumerable.Range(0, 3).ToList().ForEach(_ => random.NextRandom());
+            random.ChangeRange(100, 105);
+            var next = Enumerable.Range(0, 5).Select(_ => random.NextRandom()).OrderBy(v => v).ToList();
+            Assert.Equal(Enumerable.Range(100, 5), next);
+        }
+    }
 }

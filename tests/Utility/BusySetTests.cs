@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
@@ -73,10 +74,53 @@ public class BusySetTests
         UnityEngine.Random.InitState(9);
         Assert.Equal(UnityEngine.Random.value, next);
         Assert.Equal((7, 1), (set.FreeCount, set.BusyCount));
+        var handed = new List<string>();
         for (int i = 0; i < 10 && set.TryGetFree(out string item); i++)
         {
             set.SetBusy(item);
+            handed.Add(item);
         }
         Assert.Equal((0, 8), (set.FreeCount, set.BusyCount));
+        var inOrder = items.Where(i => i != "3").ToList();
+        Assert.Equal(inOrder, handed.OrderBy(i => i));
+        Assert.NotEqual(inOrder, handed);
+    }
+
+    private static string HandOutFirstAndReturnIt(BusyRandom<string> set)
+    {
+        string first = set.PeekFree();
+        set.SetBusy(first);
+        set.SetFree(first);
+        return first;
+    }
+
+    [Fact]
+    public void RandomCanHandOutEveryItemFirst()
+    {
+        for (int seed = 1; seed <= 3; seed++)
+        {
+            UnityEngine.Random.InitState(seed);
+            var set = new BusyRandom<string>();
+            new[] { "a", "b", "c", "d", "e" }.ToList().ForEach(set.AddNewFree);
+            var handed = Enumerable.Range(0, 200).Select(_ => HandOutFirstAndReturnIt(set)).Distinct();
+            Assert.Equal(5, handed.Count());
+        }
+    }
+
+    [Fact]
+    public void RandomWithACustomStateDoesNotAlwaysInsertAtOnePlace()
+    {
+        UnityEngine.Random.InitState(3);
+        var set = new BusyRandom<string>(UnityEngine.Random.state);
+        new[] { "a", "b", "c", "d" }.ToList().ForEach(set.AddNewFree);
+        var places = new HashSet<int>();
+        for (int i = 0; i < 20; i++)
+        {
+            string returned = HandOutFirstAndReturnIt(set);
+            var order = new List<string>();
+            set.TryGetFree(out _, item => { order.Add(item); return false; });
+            places.Add(order.IndexOf(returned));
+        }
+        Assert.True(places.Count > 1);
     }
 }

@@ -522,7 +522,7 @@ namespace IXRANEX.Pathfinding
                     }
 
                     pathCosts.Add(pathValue);
-                    pathCosts.Add(pathValue + distance + (next.Weight * weightMultiplier * 0.5f) + (climbCost * 0.5f));
+                    pathCosts.Add(pathValue + distance + (next.Weight * costMultiplier * weightMultiplier * 0.5f) + (climbCost * 0.5f));
                 }
             }
 

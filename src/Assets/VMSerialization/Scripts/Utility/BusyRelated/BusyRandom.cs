@@ -30,12 +30,13 @@ namespace IXRANEX
             {
                 var oldState = Random.state;
                 Random.state = randomState;
-                free.Insert(Random.Range(0, free.Count), obj);
+                free.Insert(Random.Range(0, free.Count + 1), obj);
+                randomState = Random.state;
                 Random.state = oldState;
             }
             else
             {
-                free.Insert(Random.Range(0, free.Count), obj);
+                free.Insert(Random.Range(0, free.Count + 1), obj);
             }
         }
         protected override void RemoveFromFree(T obj) => free.Remove(obj);
@@ -45,12 +46,13 @@ namespace IXRANEX
             {
                 var oldState = Random.state;
                 Random.state = randomState;
-                busy.Insert(Random.Range(0, busy.Count), obj);
+                busy.Insert(Random.Range(0, busy.Count + 1), obj);
+                randomState = Random.state;
                 Random.state = oldState;
             }
             else
             {
-                busy.Insert(Random.Range(0, busy.Count), obj);
+                busy.Insert(Random.Range(0, busy.Count + 1), obj);
             }
         }
         protected override void RemoveFromBusy(T obj) => busy.Remove(obj);

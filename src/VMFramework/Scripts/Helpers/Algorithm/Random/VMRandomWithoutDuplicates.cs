@@ -36,6 +36,7 @@ namespace IXRANEX.Algorithm.Random
             }
             
             Values.Shuffle();
+            ValuesIterator = 0;
 
             if (oldValuesList != null)
             {
