@@ -8,17 +8,19 @@ namespace IXRANEX.Tests
     public class VMImageSmokeEffectTests : VisualManagementRig
     {
         private static readonly int ProgressId = Shader.PropertyToID("Progress");
-        private readonly Material Material = new Material();
+        private readonly Material Smoke = new Material();
+        private UnityEngine.UI.Image Target;
 
-        private VMImageSmokeEffect Effect(string more, float startSlope, float endSlope) => Load<VMImageSmokeEffect>("{" + more + "\"Duration\":2,\"TargetMaterial\":" + Ref(Material)
-            + ",\"ProgressCurve\":" + JsonUtility.ToJson(new AnimationCurve(new Keyframe(0f, 0f, startSlope, startSlope), new Keyframe(1f, 1f, endSlope, endSlope))) + "}");
+        private VMImageSmokeEffect Effect(string more, float startSlope, float endSlope) => Load<VMImageSmokeEffect>("{" + more + "\"Duration\":2,\"SmokeMaterial\":" + Ref(Smoke)
+            + ",\"TargetImage\":" + Ref(Target = Graphic()) + ",\"ProgressCurve\":" + JsonUtility.ToJson(new AnimationCurve(new Keyframe(0f, 0f, startSlope, startSlope), new Keyframe(1f, 1f, endSlope, endSlope))) + "}");
 
         private void Frames(params float[] expected)
         {
             foreach (float value in expected)
             {
                 Host.PlayFrame(0.5f);
-                Assert.Equal(value, Material.GetFloat(ProgressId), 5);
+                Assert.Equal(value, Target.material.GetFloat(ProgressId), 5);
+                Assert.Equal(0f, Smoke.GetFloat(ProgressId));
             }
         }
 

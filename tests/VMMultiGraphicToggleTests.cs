@@ -140,23 +140,21 @@ namespace IXRANEX.Tests
         }
 
         [Fact]
-        public void CheckmarkClonesGraphicsInIsOnColourWhenOn()
+        public void ToggleHandsItsGraphicsToItsCheckmarkWhenSwitched()
         {
+            Image graphic = Graphic();
             VMMultiGraphicCheckmark checkmark = Load<VMMultiGraphicCheckmark>("{\"IsOnColor\":" + Rgba(IsOn) + "}");
             VMMultiGraphicCheckmark hiding = Load<VMMultiGraphicCheckmark>("{\"HideOnIsOn\":true}");
-            List<Graphic> graphics = new List<Graphic> { Graphic(), Graphic() };
+            VMMultiGraphicToggle toggle = Toggle(graphic, "\"Checkmark\":" + Ref(checkmark) + ",");
+            VMMultiGraphicToggle hidingToggle = Toggle(Graphic(), "\"Checkmark\":" + Ref(hiding) + ",");
 
-            checkmark.Set(graphics, true);
-            hiding.Set(graphics, true);
-            Image[] clones = checkmark.GetComponentsInChildren<Image>(true);
-            Assert.Equal(2, clones.Length);
-            Assert.All(clones, clone => Assert.Equal((IsOn, true), (clone.color, clone.gameObject.activeInHierarchy)));
+            toggle.isOn = hidingToggle.isOn = true;
+            Image clone = Assert.Single(checkmark.GetComponentsInChildren<Image>(true));
+            Assert.Equal((IsOn, true, false), (clone.color, clone.gameObject.activeInHierarchy, graphic.gameObject.activeSelf));
             Assert.False(hiding.gameObject.activeSelf);
 
-            checkmark.Set(graphics, false);
-            hiding.Set(graphics, false);
-            Assert.False(checkmark.gameObject.activeSelf);
-            Assert.All(clones, clone => Assert.False(clone.gameObject.activeSelf));
+            toggle.isOn = hidingToggle.isOn = false;
+            Assert.Equal((false, false, true), (checkmark.gameObject.activeSelf, clone.gameObject.activeSelf, graphic.gameObject.activeSelf));
             Assert.True(hiding.gameObject.activeSelf);
         }
     }

@@ -105,6 +105,10 @@ namespace UnityEngine
             {
                 return ObjectCloner.CloneScriptableObject(scriptableObject);
             }
+            if (original is Material material)
+            {
+                return material.Clone();
+            }
             var sourceObject = original is Component component ? component.gameObject : (GameObject)original;
             var cloneObject = ObjectCloner.CloneHierarchy(sourceObject, parent, place, out var map);
             return original is Component ? map[original] : cloneObject;

@@ -19,6 +19,20 @@ namespace UnityEngine
 
         /// <summary>Stand-in only (Unity has it, src does not call it): reads back what SetFloat gave, 0 if never set.</summary>
         public float GetFloat(int nameID) => Floats.TryGetValue(nameID, out var value) ? value : 0f;
+
+        internal Material Clone()
+        {
+            var clone = new Material { name = name + "(Clone)" };
+            foreach (var pair in Floats)
+            {
+                clone.Floats[pair.Key] = pair.Value;
+            }
+            foreach (var pair in Textures)
+            {
+                clone.Textures[pair.Key] = pair.Value;
+            }
+            return clone;
+        }
     }
 
     public sealed class Shader : Object

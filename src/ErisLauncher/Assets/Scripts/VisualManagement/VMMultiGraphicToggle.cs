@@ -25,6 +25,7 @@ namespace IXRANEX.UI
 		public AdditionalToggleTargetGraphic[] AdditionalTargetGraphics;
 
 		public CanvasGroup CanvasGroup;
+		public VMMultiGraphicCheckmark Checkmark;
 
 		bool Initialized;
 
@@ -167,6 +168,7 @@ namespace IXRANEX.UI
 			if (AdditionalTargetGraphics != null)
 				foreach (AdditionalToggleTargetGraphic graphicData in AdditionalTargetGraphics)
 				{
+					AdditionalGraphics.Add(graphicData.Graphic);
 					graphicData.Colors.fadeDuration = Mathf.Max(graphicData.Colors.fadeDuration, 0.0f);
 					if (isActiveAndEnabled)
 					{
@@ -201,6 +203,8 @@ namespace IXRANEX.UI
 
 				this.StartColorTween(graphicData.Graphic, tintColor * graphicData.Colors.colorMultiplier, true, graphicData.Colors.fadeDuration);
 			}
+			if (Checkmark)
+				Checkmark.Set(AdditionalGraphics, isOn);
 		}
 
 		static Color StateColor(SelectionState state, AdditionalTargetGraphic target)

@@ -86,6 +86,11 @@ namespace IXRANEX.Effects
 		}
 
 
+		void OnEnable()
+		{
+			Setup();
+		}
+
 		private void Setup()
 		{
 			if (SmokeMaterial == null) { return; }
