@@ -36,4 +36,24 @@ public class DebugTooltipTests
         Assert.True(rig.DebugText.gameObject.activeSelf);
         Assert.Equal("DEBUG:\n\nIXRANEX.Tests.InspectedUnit\n\nHealth:   5\nArmour:   2\nName:   Orc", rig.DebugText.text);
     }
+
+    [Fact]
+    public void APlainTooltipAfterADebugHoverIsSizedForItsOwnText()
+    {
+        GameObject unit = null;
+        using var rig = new TooltipRig("'DebugTooltipActive':true", scene =>
+        {
+            unit = TooltipRig.Ui(scene, "Unit").gameObject;
+            unit.AddComponent<InspectedUnit>();
+            TooltipRig.Ui(scene, "Debug Tooltips").gameObject.AddComponent<VMDebugTooltipManager>();
+        });
+        var torch = rig.Element("{'TooltipText':'Torch'}");
+        TooltipRig.Hover(unit.transform);
+        rig.Frames(0.8f);
+        TooltipRig.Leave(unit.transform);
+        TooltipRig.Hover(torch);
+        rig.Frames(0.8f);
+        Assert.Equal(new[] { "Torch" }, rig.Texts());
+        Assert.Equal(new Vector2(72, 44), rig.Panel.rect.size);
+    }
 }

@@ -94,6 +94,15 @@ internal sealed class TooltipRig : IDisposable
         }
     }
 
+    // The pointer leaves: the event system calls every IPointerExitHandler of the object.
+    public static void Leave(Component element)
+    {
+        foreach (var handler in element.GetComponents<IPointerExitHandler>())
+        {
+            handler.OnPointerExit(new PointerEventData());
+        }
+    }
+
     // Frames, each followed by the canvas's layout pass (Unity's; the stand-in leaves it to the host).
     public void Frames(float seconds)
     {

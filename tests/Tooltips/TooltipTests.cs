@@ -74,6 +74,18 @@ public class TooltipTests
     }
 
     [Fact]
+    public void AMissingTermShowsTheWrongLocalizationMessage()
+    {
+        using var rig = new TooltipRig();
+        TooltipRig.Hover(rig.Element("{'TooltipText':'Tip/Missing','ToLocalize':true}"));
+        Assert.Equal(new[] { "Wrong Localization!!!! Tip/Missing" }, rig.Texts());
+        var element = rig.Element("{'ToLocalize':true}");
+        element.AddTooltipElement("Tip/Absent");
+        TooltipRig.Hover(element);
+        Assert.Equal(new[] { "Wrong Localization!!!! Tip/Absent" }, rig.Texts());
+    }
+
+    [Fact]
     public void TheAlternativeTextWinsWhenForcedAndAnEmptyTooltipSaysSo()
     {
         using var rig = new TooltipRig();
@@ -150,6 +162,25 @@ public class TooltipTests
     }
 
     [Fact]
+    public void LeavingTheShownElementFadesThePanelOutAndLeavingAnotherDoesNot()
+    {
+        using var rig = new TooltipRig();
+        var first = rig.Element("{'TooltipText':'First','ShowWithoutDelay':true}");
+        var second = rig.Element("{'TooltipText':'Second','ShowWithoutDelay':true}");
+        TooltipRig.Hover(first);
+        TooltipRig.Hover(second);
+        rig.Frames(0.5f);
+        TooltipRig.Leave(first);
+        rig.Frames(0.1f);
+        Assert.Equal(1f, rig.Group.alpha);
+        TooltipRig.Leave(second);
+        rig.Frames(0.1f);
+        Assert.Equal(0.5f, rig.Group.alpha, 0.01f);
+        rig.Frames(0.1f);
+        Assert.False(rig.Panel.gameObject.activeSelf);
+    }
+
+    [Fact]
     public void TryUpdateIfActiveRefreshesTheHoveredShownTooltipAndResetTooltipAnyway()
     {
         using var rig = new TooltipRig();
@@ -164,8 +195,10 @@ public class TooltipTests
         element.TryUpdateIfActive();
         rig.Frames(0.1f);
         Assert.Equal(new[] { "Changed" }, rig.Texts());
+        Assert.Equal(0.5f, rig.Group.alpha, 0.01f);
         element.ResetTooltip();
         Assert.Equal(new[] { "Later" }, rig.Texts());
+        rig.Frames(0.35f);
         Assert.Equal(1f, rig.Group.alpha);
     }
 }

@@ -66,6 +66,7 @@ namespace IXRANEX
         public void OnPointerExit(PointerEventData pointerEventData)
         {
             Hovered = false;
+            if (VMTooltipManager.Instance.CurrentVMTooltipHandle == this) VMTooltipManager.Instance.TryHideTooltip();
         }
 
         public class TooltipElement
@@ -343,7 +344,7 @@ namespace IXRANEX
                     LocalizationManager.GlobalParams.SetVariable(variable.Key, variable.Value);
                 }
 
-                return LocalizationManager.GetTermTranslation(term, true, 0, true, true);
+                return LocalizationManager.GetTermTranslation(term, true, 0, true, true) ?? "";
             }
 
             return term;

@@ -71,6 +71,7 @@ namespace IXRANEX
             else
             {
                 VMDebugTooltipText.gameObject.TrySetActive(false);
+                VMDebugTooltipText.text = text;
             }
         }
 
