@@ -3,10 +3,6 @@ namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
-        protected virtual void Awake()
-        {
-        }
-
         protected virtual void OnEnable()
         {
         }
@@ -18,11 +14,5 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable()
         {
         }
-
-        protected virtual void OnDestroy()
-        {
-        }
-
-        public virtual bool IsActive() => isActiveAndEnabled;
     }
 }

@@ -1,55 +1,40 @@
-// Stand-in for UnityEngine.UI.Button (Unity UI): onClick raised by the click and submit handlers the host calls. Plain stand-in, not the product.
-using System;
+// Stand-in for UnityEngine.UI.Button (Unity UI): onClick raised by the click and submit handlers the host calls; a submit shows the pressed state for the colours' fade duration. Plain stand-in, not the product.
 using System.Collections;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable
     {
-        [Serializable]
-        public class ButtonClickedEvent : UnityEvent
-        {
-        }
+        [SerializeField] private UnityEvent m_OnClick = new UnityEvent();
 
-        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public UnityEvent onClick => m_OnClick;
 
-        public ButtonClickedEvent onClick
+        public virtual void OnPointerClick(PointerEventData eventData)
         {
-            get => m_OnClick;
-            set => m_OnClick = value;
-        }
-
-        void Press()
-        {
-            if (!IsActive() || !IsInteractable())
+            if (Responsive)
             {
-                return;
+                m_OnClick.Invoke();
             }
-            m_OnClick.Invoke();
         }
-
-        public virtual void OnPointerClick(PointerEventData eventData) => Press();
 
         public virtual void OnSubmit(BaseEventData eventData)
         {
-            Press();
-            if (!IsActive() || !IsInteractable())
+            if (!Responsive)
             {
                 return;
             }
             DoStateTransition(SelectionState.Pressed, false);
-            StartCoroutine(OnFinishSubmit());
+            StartCoroutine(ShowStateAfterFade());
+            m_OnClick.Invoke();
         }
 
-        IEnumerator OnFinishSubmit()
+        IEnumerator ShowStateAfterFade()
         {
-            float fadeTime = colors.fadeDuration;
-            float elapsedTime = 0f;
-            while (elapsedTime < fadeTime)
+            float end = Time.unscaledTime + FadeDuration;
+            while (Time.unscaledTime < end)
             {
-                elapsedTime += Time.unscaledDeltaTime;
                 yield return null;
             }
             DoStateTransition(currentSelectionState, false);

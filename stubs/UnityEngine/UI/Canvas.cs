@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Canvas and CanvasGroup (Unity engine, kept beside the UI stand-ins) and UnityEngine.UI.CanvasScaler (Unity UI): root detection, group alpha, raycast blocking and interactability. Plain stand-in, not the product; the canvas rectangle is not driven by the screen, the host sizes it.
+// Stand-in for UnityEngine.Canvas and CanvasGroup (Unity engine, kept beside the UI stand-ins) and UnityEngine.UI.CanvasScaler (Unity UI): root detection, group alpha and raycast blocking. Plain stand-in, not the product; the canvas rectangle is not driven by the screen, the host sizes it.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -26,30 +26,12 @@ namespace UnityEngine
     public sealed class CanvasGroup : Behaviour
     {
         [SerializeField] float m_Alpha = 1f;
-        [SerializeField] bool m_Interactable = true;
         [SerializeField] bool m_BlocksRaycasts = true;
 
         public float alpha
         {
             get => m_Alpha;
             set => m_Alpha = value;
-        }
-
-        public bool interactable
-        {
-            get => m_Interactable;
-            set
-            {
-                if (m_Interactable == value)
-                {
-                    return;
-                }
-                m_Interactable = value;
-                foreach (var selectable in GetComponentsInChildren<UI.Selectable>(true))
-                {
-                    selectable.OnCanvasGroupChanged();
-                }
-            }
         }
 
         public bool blocksRaycasts

@@ -1,63 +1,18 @@
-// Stand-in for UnityEngine.UI.Selectable and ColorBlock (Unity UI): selection states follow the pointer and select handlers the host calls, and tint the target graphic through CrossFadeColor. Plain stand-in, not the product; no navigation, sprite swap or animation transitions.
+// Stand-in for UnityEngine.UI.Selectable and ColorBlock (Unity UI): the pointer and select handlers the host calls record whether the pointer is over or held and whether the selectable is selected; its state follows from these and its interactability, and each change goes through DoStateTransition, which tints the target graphic through CrossFadeColor. Plain stand-in, not the product; no navigation, canvas groups, sprite swap or animation transitions.
 using System;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler
     {
         [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private Graphic m_TargetGraphic;
-        private bool m_GroupsAllowInteraction = true;
-        private bool m_EnableCalled;
-        private bool isPointerInside;
-        private bool isPointerDown;
-        private bool hasSelection;
 
-        public ColorBlock colors
-        {
-            get => m_Colors;
-            set
-            {
-                if (!m_Colors.Equals(value))
-                {
-                    m_Colors = value;
-                    OnSetProperty();
-                }
-            }
-        }
-
-        public Graphic targetGraphic
-        {
-            get => m_TargetGraphic;
-            set
-            {
-                if (m_TargetGraphic != value)
-                {
-                    m_TargetGraphic = value;
-                    OnSetProperty();
-                }
-            }
-        }
-
-        public bool interactable
-        {
-            get => m_Interactable;
-            set
-            {
-                if (m_Interactable != value)
-                {
-                    m_Interactable = value;
-                    // Unity's EventSystem deselects the selected object that stops being interactable.
-                    if (!value && hasSelection)
-                    {
-                        OnDeselect(new BaseEventData());
-                    }
-                    OnSetProperty();
-                }
-            }
-        }
+        private bool PointerOver;
+        private bool PointerHeld;
+        private bool Focused;
 
         protected enum SelectionState
         {
@@ -68,178 +23,106 @@ namespace UnityEngine.UI
             Disabled
         }
 
+        public bool interactable
+        {
+            get => m_Interactable;
+            set
+            {
+                if (m_Interactable != value)
+                {
+                    m_Interactable = value;
+                    DoStateTransition(currentSelectionState, false);
+                }
+            }
+        }
+
+        /// <summary>A held pointer shows as pressed even when it has left; a selected selectable shows as selected even under the pointer.</summary>
         protected SelectionState currentSelectionState
         {
             get
             {
-                if (!IsInteractable())
+                if (!m_Interactable)
                 {
                     return SelectionState.Disabled;
                 }
-                if (isPointerDown)
+                if (PointerHeld)
                 {
                     return SelectionState.Pressed;
                 }
-                if (hasSelection)
+                if (Focused)
                 {
                     return SelectionState.Selected;
                 }
-                if (isPointerInside)
-                {
-                    return SelectionState.Highlighted;
-                }
-                return SelectionState.Normal;
+                return PointerOver ? SelectionState.Highlighted : SelectionState.Normal;
             }
         }
 
-        public virtual bool IsInteractable() => m_GroupsAllowInteraction && m_Interactable;
+        /// <summary>For Button and Toggle: whether a click or submit does anything.</summary>
+        private protected bool Responsive => isActiveAndEnabled && m_Interactable;
 
-        protected override void Awake()
-        {
-            if (m_TargetGraphic == null)
-            {
-                m_TargetGraphic = GetComponent<Graphic>();
-            }
-        }
+        private protected float FadeDuration => m_Colors.fadeDuration;
 
         protected override void OnEnable()
         {
-            if (m_EnableCalled)
-            {
-                return;
-            }
             base.OnEnable();
-            isPointerDown = false;
-            m_GroupsAllowInteraction = ParentGroupAllowsInteraction();
             DoStateTransition(currentSelectionState, true);
-            m_EnableCalled = true;
         }
 
         protected override void OnDisable()
         {
-            if (!m_EnableCalled)
-            {
-                return;
-            }
-            isPointerInside = false;
-            isPointerDown = false;
-            hasSelection = false;
-            StartColorTween(Color.white, true);
+            PointerOver = false;
+            PointerHeld = false;
+            Focused = false;
             base.OnDisable();
-            m_EnableCalled = false;
         }
-
-        internal void OnCanvasGroupChanged()
-        {
-            bool allowed = ParentGroupAllowsInteraction();
-            if (allowed != m_GroupsAllowInteraction)
-            {
-                m_GroupsAllowInteraction = allowed;
-                OnSetProperty();
-            }
-        }
-
-        bool ParentGroupAllowsInteraction()
-        {
-            for (var current = transform; current != null; current = current.parent)
-            {
-                foreach (var group in current.GetComponents<CanvasGroup>())
-                {
-                    if (group.enabled && !group.interactable)
-                    {
-                        return false;
-                    }
-                }
-            }
-            return true;
-        }
-
-        void OnSetProperty() => DoStateTransition(currentSelectionState, false);
 
         protected virtual void DoStateTransition(SelectionState state, bool instant)
         {
-            if (!gameObject.activeInHierarchy)
+            if (m_TargetGraphic == null || !gameObject.activeInHierarchy)
             {
                 return;
             }
-            Color tintColor;
+            m_TargetGraphic.CrossFadeColor(Tint(state) * m_Colors.colorMultiplier, instant ? 0f : m_Colors.fadeDuration, true, true);
+        }
+
+        Color Tint(SelectionState state)
+        {
             switch (state)
             {
-                case SelectionState.Normal:
-                    tintColor = m_Colors.normalColor;
-                    break;
                 case SelectionState.Highlighted:
-                    tintColor = m_Colors.highlightedColor;
-                    break;
+                    return m_Colors.highlightedColor;
                 case SelectionState.Pressed:
-                    tintColor = m_Colors.pressedColor;
-                    break;
+                    return m_Colors.pressedColor;
                 case SelectionState.Selected:
-                    tintColor = m_Colors.selectedColor;
-                    break;
+                    return m_Colors.selectedColor;
                 case SelectionState.Disabled:
-                    tintColor = m_Colors.disabledColor;
-                    break;
+                    return m_Colors.disabledColor;
                 default:
-                    tintColor = Color.black;
-                    break;
+                    return m_Colors.normalColor;
             }
-            StartColorTween(tintColor * m_Colors.colorMultiplier, instant);
         }
 
-        void StartColorTween(Color targetColor, bool instant)
+        // A handler changes what the selectable knows; while it responds, it shows its new state.
+        void Record(ref bool fact, bool value)
         {
-            if (m_TargetGraphic == null)
+            fact = value;
+            if (Responsive)
             {
-                return;
+                DoStateTransition(currentSelectionState, false);
             }
-            m_TargetGraphic.CrossFadeColor(targetColor, instant ? 0f : m_Colors.fadeDuration, true, true);
         }
 
-        void EvaluateAndTransitionToSelectionState()
-        {
-            if (!IsActive() || !IsInteractable())
-            {
-                return;
-            }
-            DoStateTransition(currentSelectionState, false);
-        }
+        public virtual void OnPointerEnter(PointerEventData eventData) => Record(ref PointerOver, true);
 
-        public virtual void OnPointerDown(PointerEventData eventData)
-        {
-            isPointerDown = true;
-            EvaluateAndTransitionToSelectionState();
-        }
+        public virtual void OnPointerExit(PointerEventData eventData) => Record(ref PointerOver, false);
 
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            isPointerDown = false;
-            EvaluateAndTransitionToSelectionState();
-        }
+        public virtual void OnPointerDown(PointerEventData eventData) => Record(ref PointerHeld, true);
 
-        public virtual void OnPointerEnter(PointerEventData eventData)
-        {
-            isPointerInside = true;
-            EvaluateAndTransitionToSelectionState();
-        }
+        public virtual void OnPointerUp(PointerEventData eventData) => Record(ref PointerHeld, false);
 
-        public virtual void OnPointerExit(PointerEventData eventData)
-        {
-            isPointerInside = false;
-            EvaluateAndTransitionToSelectionState();
-        }
+        public virtual void OnSelect(BaseEventData eventData) => Record(ref Focused, true);
 
-        public virtual void OnSelect(BaseEventData eventData)
-        {
-            hasSelection = true;
-            EvaluateAndTransitionToSelectionState();
-        }
-
-        public virtual void OnDeselect(BaseEventData eventData)
-        {
-            hasSelection = false;
-            EvaluateAndTransitionToSelectionState();
-        }
+        public virtual void OnDeselect(BaseEventData eventData) => Record(ref Focused, false);
     }
 
     [Serializable]
@@ -295,13 +178,14 @@ namespace UnityEngine.UI
             set => m_FadeDuration = value;
         }
 
+        /// <summary>The stand-in's own defaults: white, a light grey under the pointer or selected, a darker grey pressed, that grey half transparent disabled.</summary>
         public static ColorBlock defaultColorBlock => new ColorBlock
         {
-            m_NormalColor = new Color(1f, 1f, 1f, 1f),
-            m_HighlightedColor = new Color(245f / 255f, 245f / 255f, 245f / 255f, 1f),
-            m_PressedColor = new Color(200f / 255f, 200f / 255f, 200f / 255f, 1f),
-            m_SelectedColor = new Color(245f / 255f, 245f / 255f, 245f / 255f, 1f),
-            m_DisabledColor = new Color(200f / 255f, 200f / 255f, 200f / 255f, 128f / 255f),
+            m_NormalColor = Color.white,
+            m_HighlightedColor = new Color(0.95f, 0.95f, 0.95f, 1f),
+            m_PressedColor = new Color(0.8f, 0.8f, 0.8f, 1f),
+            m_SelectedColor = new Color(0.95f, 0.95f, 0.95f, 1f),
+            m_DisabledColor = new Color(0.8f, 0.8f, 0.8f, 0.5f),
             m_ColorMultiplier = 1f,
             m_FadeDuration = 0.1f
         };

@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine.UI.Toggle and ToggleGroup (Unity UI): isOn flipped by the click and submit handlers the host calls, through the group's rules, with onValueChanged. Plain stand-in, not the product; no checkmark graphic.
-using System;
+// Stand-in for UnityEngine.UI.Toggle and ToggleGroup (Unity UI): a toggle's value, flipped by the click and submit handlers the host calls and reported through onValueChanged; a group keeps at most one of its toggles on, and one on unless it allows switching off. Plain stand-in, not the product; no checkmark graphic.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
@@ -7,108 +6,72 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    [RequireComponent(typeof(RectTransform))]
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable
     {
-        [Serializable]
-        public class ToggleEvent : UnityEvent<bool>
-        {
-        }
-
         [SerializeField] private ToggleGroup m_Group;
-
-        public ToggleEvent onValueChanged = new ToggleEvent();
-
         [SerializeField] private bool m_IsOn;
 
-        public ToggleGroup group
-        {
-            get => m_Group;
-            set => SetToggleGroup(value, true);
-        }
+        public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
 
-        public bool isOn
-        {
-            get => m_IsOn;
-            set => Set(value);
-        }
+        public ToggleGroup group => m_Group;
 
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+        public bool isOn => m_IsOn;
+
+        public void SetIsOnWithoutNotify(bool value) => Change(value, false);
+
+        public virtual void OnPointerClick(PointerEventData eventData) => Flip();
+
+        public virtual void OnSubmit(BaseEventData eventData) => Flip();
+
+        void Flip()
+        {
+            if (Responsive)
+            {
+                Change(!m_IsOn, true);
+            }
+        }
 
         protected override void OnEnable()
         {
             base.OnEnable();
-            SetToggleGroup(m_Group, false);
+            if (m_Group != null)
+            {
+                m_Group.Join(this);
+            }
         }
 
         protected override void OnDisable()
         {
-            SetToggleGroup(null, false);
+            if (m_Group != null)
+            {
+                m_Group.Leave(this);
+            }
             base.OnDisable();
         }
 
-        protected override void OnDestroy()
-        {
-            if (m_Group != null)
-            {
-                m_Group.EnsureValidState();
-            }
-            base.OnDestroy();
-        }
-
-        void SetToggleGroup(ToggleGroup newGroup, bool setMemberValue)
-        {
-            if (m_Group != null)
-            {
-                m_Group.UnregisterToggle(this);
-            }
-            if (setMemberValue)
-            {
-                m_Group = newGroup;
-            }
-            if (newGroup != null && IsActive())
-            {
-                newGroup.RegisterToggle(this);
-            }
-            if (newGroup != null && m_IsOn && IsActive())
-            {
-                newGroup.NotifyToggleOn(this);
-            }
-        }
-
-        void Set(bool value, bool sendCallback = true)
+        /// <summary>Sets the value, telling the listeners when notify is set. While the toggle and its group are enabled, a toggle turned on turns
+        /// the group's others off, and the only toggle on stays on unless the group allows switching off.</summary>
+        internal void Change(bool value, bool notify)
         {
             if (m_IsOn == value)
             {
                 return;
             }
-            m_IsOn = value;
-            if (m_Group != null && m_Group.isActiveAndEnabled && IsActive())
-            {
-                if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
-                {
-                    m_IsOn = true;
-                    m_Group.NotifyToggleOn(this, sendCallback);
-                }
-            }
-            if (sendCallback)
-            {
-                onValueChanged.Invoke(m_IsOn);
-            }
-        }
-
-        void InternalToggle()
-        {
-            if (!IsActive() || !IsInteractable())
+            bool grouped = m_Group != null && m_Group.isActiveAndEnabled && isActiveAndEnabled;
+            if (grouped && !value && !m_Group.allowSwitchOff && !m_Group.ActiveToggles().Any(other => other != this))
             {
                 return;
             }
-            isOn = !isOn;
+            m_IsOn = value;
+            if (grouped && value)
+            {
+                m_Group.NotifyToggleOn(this, notify);
+            }
+            if (notify)
+            {
+                onValueChanged.Invoke(value);
+            }
         }
-
-        public virtual void OnPointerClick(PointerEventData eventData) => InternalToggle();
-
-        public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
     }
 
     public class ToggleGroup : UIBehaviour
@@ -117,79 +80,56 @@ namespace UnityEngine.UI
 
         protected List<Toggle> m_Toggles = new List<Toggle>();
 
-        public bool allowSwitchOff
-        {
-            get => m_AllowSwitchOff;
-            set => m_AllowSwitchOff = value;
-        }
+        public bool allowSwitchOff => m_AllowSwitchOff;
 
         protected override void Start()
         {
-            EnsureValidState();
             base.Start();
-        }
-
-        protected override void OnEnable()
-        {
             EnsureValidState();
-            base.OnEnable();
         }
 
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
-        {
-            if (toggle == null || !m_Toggles.Contains(toggle))
-            {
-                throw new ArgumentException($"Toggle {toggle} is not part of ToggleGroup {this}");
-            }
-            foreach (var other in m_Toggles.ToList())
-            {
-                if (other == toggle)
-                {
-                    continue;
-                }
-                if (sendCallback)
-                {
-                    other.isOn = false;
-                }
-                else
-                {
-                    other.SetIsOnWithoutNotify(false);
-                }
-            }
-        }
-
-        public void UnregisterToggle(Toggle toggle) => m_Toggles.Remove(toggle);
-
-        public void RegisterToggle(Toggle toggle)
+        // Enabled toggles are members; one that is on when it joins turns the others off.
+        internal void Join(Toggle toggle)
         {
             if (!m_Toggles.Contains(toggle))
             {
                 m_Toggles.Add(toggle);
             }
+            if (toggle.isOn)
+            {
+                NotifyToggleOn(toggle);
+            }
         }
 
-        public void EnsureValidState()
+        internal void Leave(Toggle toggle) => m_Toggles.Remove(toggle);
+
+        /// <summary>Turns the group's other toggles off, telling their listeners when sendCallback is set.</summary>
+        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
         {
-            if (!allowSwitchOff && !AnyTogglesOn() && m_Toggles.Count != 0)
+            foreach (var other in m_Toggles.ToList())
             {
-                m_Toggles[0].isOn = true;
-                NotifyToggleOn(m_Toggles[0]);
-            }
-            var activeToggles = ActiveToggles().ToList();
-            if (activeToggles.Count > 1)
-            {
-                var firstActive = GetFirstActiveToggle();
-                foreach (var toggle in activeToggles)
+                if (other != toggle)
                 {
-                    if (toggle != firstActive)
-                    {
-                        toggle.isOn = false;
-                    }
+                    other.Change(false, sendCallback);
                 }
             }
         }
 
-        public bool AnyTogglesOn() => m_Toggles.Find(toggle => toggle.isOn) != null;
+        /// <summary>Turns the first toggle on when none is and the group does not allow switching off, then leaves only the first one that is on.</summary>
+        public void EnsureValidState()
+        {
+            if (!m_AllowSwitchOff && m_Toggles.Count > 0 && !AnyTogglesOn())
+            {
+                m_Toggles[0].Change(true, true);
+            }
+            var first = GetFirstActiveToggle();
+            if (first != null)
+            {
+                NotifyToggleOn(first);
+            }
+        }
+
+        public bool AnyTogglesOn() => m_Toggles.Any(toggle => toggle.isOn);
 
         public IEnumerable<Toggle> ActiveToggles() => m_Toggles.Where(toggle => toggle.isOn);
 
