@@ -62,11 +62,6 @@ namespace UnityEngine
         [SerializeField] internal float m_InTangent;
         [SerializeField] internal float m_OutTangent;
 
-        /// <summary>For the host (src does not call it): a key with flat tangents.</summary>
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f)
-        {
-        }
-
         /// <summary>For the host (src does not call it): a key with the given tangents (slopes).</summary>
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {

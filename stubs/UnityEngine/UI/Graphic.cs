@@ -6,10 +6,9 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : UIBehaviour
     {
-        static Material DefaultMaterial;
-        static Texture WhiteTexture;
+        static Texture PlainTexture;
 
-        [SerializeField] protected Material m_Material;
+        [SerializeField] private Material m_Material;
         [SerializeField] private Color m_Color = Color.white;
 
         public virtual Color color
@@ -22,23 +21,20 @@ namespace UnityEngine.UI
 
         public virtual Material material
         {
-            get => m_Material != null ? m_Material : DefaultMaterial ??= new Material { name = "Default UI Material" };
+            get => m_Material;
             set => m_Material = value;
         }
 
-        public virtual Texture mainTexture => WhiteTexture ??= new Texture { name = "UnityWhite" };
+        /// <summary>One plain texture for every graphic: the stand-in draws nothing.</summary>
+        public virtual Texture mainTexture => PlainTexture ??= new Texture();
 
         /// <summary>Stand-in only: the tint the last CrossFadeColor asked for (Unity fades the CanvasRenderer's colour towards it); white until a cross-fade.</summary>
         public Color CrossFadedColor { get; private set; } = Color.white;
-
-        /// <summary>Stand-in only: the duration the last CrossFadeColor was given (0 when instant).</summary>
-        public float CrossFadeDuration { get; private set; }
 
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
         {
             var current = CrossFadedColor;
             CrossFadedColor = new Color(targetColor.r, targetColor.g, targetColor.b, useAlpha ? targetColor.a : current.a);
-            CrossFadeDuration = duration;
         }
     }
 
@@ -48,15 +44,6 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-#pragma warning disable CS0649 // given by the serializer (JsonUtility / Instantiate), as in Unity
-        [SerializeField] private Sprite m_Sprite;
-#pragma warning restore CS0649
-        private Sprite m_OverrideSprite;
-
-        public Sprite overrideSprite
-        {
-            get => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite;
-            set => m_OverrideSprite = value;
-        }
+        public Sprite overrideSprite { get; set; }
     }
 }
