@@ -148,12 +148,14 @@ namespace IXRANEX.Tests
             VMMultiGraphicToggle toggle = Toggle(graphic, "\"Checkmark\":" + Ref(checkmark) + ",");
             VMMultiGraphicToggle hidingToggle = Toggle(Graphic(), "\"Checkmark\":" + Ref(hiding) + ",");
 
-            toggle.isOn = hidingToggle.isOn = true;
+            Click(toggle);
+            Click(hidingToggle);
             Image clone = Assert.Single(checkmark.GetComponentsInChildren<Image>(true));
             Assert.Equal((IsOn, true, false), (clone.color, clone.gameObject.activeInHierarchy, graphic.gameObject.activeSelf));
             Assert.False(hiding.gameObject.activeSelf);
 
-            toggle.isOn = hidingToggle.isOn = false;
+            Click(toggle);
+            Click(hidingToggle);
             Assert.Equal((false, false, true), (checkmark.gameObject.activeSelf, clone.gameObject.activeSelf, graphic.gameObject.activeSelf));
             Assert.True(hiding.gameObject.activeSelf);
         }
