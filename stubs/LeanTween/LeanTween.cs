@@ -69,7 +69,7 @@ public static class LeanTween
             }
             catch (Exception exception)
             {
-                Debug.LogException(exception);
+                Debug.LogException(exception, null);
             }
         }
     }
@@ -148,7 +148,7 @@ public class LTDescr
         }
         catch (Exception exception)
         {
-            Debug.LogException(exception);
+            Debug.LogException(exception, null);
         }
         return ratio >= 1f;
     }

@@ -1,4 +1,4 @@
-// Stand-in for Odin Inspector (Sirenix.OdinInspector): SerializedScriptableObject and SerializedMonoBehaviour forwarding Unity's serialization callbacks; the inspector attributes do nothing. Plain stand-in, not the product.
+// Stand-in for Odin Inspector's serialized base classes (Sirenix.OdinInspector): SerializedScriptableObject forwarding Unity's serialization callbacks to its overridable hooks, and SerializedMonoBehaviour. Plain stand-in, not the product.
 using UnityEngine;
 
 namespace Sirenix.OdinInspector
@@ -18,18 +18,7 @@ namespace Sirenix.OdinInspector
         }
     }
 
-    public class SerializedMonoBehaviour : MonoBehaviour, ISerializationCallbackReceiver
+    public class SerializedMonoBehaviour : MonoBehaviour
     {
-        void ISerializationCallbackReceiver.OnBeforeSerialize() => OnBeforeSerialize();
-
-        void ISerializationCallbackReceiver.OnAfterDeserialize() => OnAfterDeserialize();
-
-        protected virtual void OnBeforeSerialize()
-        {
-        }
-
-        protected virtual void OnAfterDeserialize()
-        {
-        }
     }
 }

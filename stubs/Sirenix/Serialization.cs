@@ -6,8 +6,7 @@ namespace Sirenix.Serialization
 {
     public enum DataFormat
     {
-        Binary,
-        JSON
+        Binary
     }
 
     public static class SerializationUtility

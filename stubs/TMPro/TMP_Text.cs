@@ -10,14 +10,7 @@ namespace TMPro
     public enum TextAlignmentOptions
     {
         TopLeft = 257,
-        Top = 258,
-        TopRight = 260,
-        Left = 513,
-        Center = 514,
-        Right = 516,
-        BottomLeft = 1025,
-        Bottom = 1026,
-        BottomRight = 1028
+        TopRight = 260
     }
 
     public abstract class TMP_Text : MaskableGraphic, ILayoutSource
@@ -37,12 +30,6 @@ namespace TMPro
         {
             get => m_text;
             set => m_text = value;
-        }
-
-        public float fontSize
-        {
-            get => m_fontSize;
-            set => m_fontSize = value;
         }
 
         public TextAlignmentOptions alignment

@@ -1,9 +1,9 @@
 // Stand-in for UnityEngine.AsyncOperation (Unity engine): done when the host's frame completes it. Plain stand-in, not the product.
 namespace UnityEngine
 {
-    public class AsyncOperation : YieldInstruction
+    public class AsyncOperation
     {
-        public bool isDone { get; private set; }
+        internal bool isDone { get; private set; }
 
         internal void Complete()
         {

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour (Unity engine): lifecycle messages found by name, enabled state and coroutines. Plain stand-in, not the product.
-using System;
 using System.Collections;
 using System.Linq;
 
@@ -20,25 +19,11 @@ namespace UnityEngine
             set => Owner.name = value;
         }
 
-        public string tag
-        {
-            get => Owner.tag;
-            set => Owner.tag = value;
-        }
-
         public T GetComponent<T>() => Owner.GetComponent<T>();
-
-        public Component GetComponent(Type type) => Owner.GetComponent(type);
-
-        public bool TryGetComponent<T>(out T component) => Owner.TryGetComponent(out component);
 
         public T[] GetComponents<T>() => Owner.GetComponents<T>();
 
-        public T GetComponentInChildren<T>(bool includeInactive = false) => Owner.GetComponentInChildren<T>(includeInactive);
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => Owner.GetComponentsInChildren<T>(includeInactive);
-
-        public T GetComponentInParent<T>() => Owner.GetComponentInParent<T>();
 
         internal virtual void Awaken()
         {
@@ -57,7 +42,7 @@ namespace UnityEngine
         {
             if (this is Transform)
             {
-                Debug.LogError("Destroying the transform component is not permitted.");
+                Debug.LogError("A Transform goes only with its GameObject: destroy the GameObject instead.");
                 return;
             }
             Owner.Components.Remove(this);
@@ -163,7 +148,7 @@ namespace UnityEngine
         {
             if (!isActiveAndEnabled)
             {
-                Debug.LogError($"Coroutine couldn't be started because the the game object '{gameObject.name}' is inactive!");
+                Debug.LogError($"No coroutine started on '{gameObject.name}': the behaviour is not active and enabled.");
                 return null;
             }
             return Host.StartCoroutine(this, routine);
@@ -175,12 +160,6 @@ namespace UnityEngine
             return StartCoroutine((IEnumerator)method.Invoke(this, new[] { value }));
         }
 
-        public void StopCoroutine(Coroutine routine) => Host.StopCoroutine(routine);
-
-        public void StopCoroutine(IEnumerator routine) => Host.StopCoroutine(this, routine);
-
-        public void StopAllCoroutines() => Host.StopAllCoroutines(this);
-
         internal void StopAllCoroutinesOnDeactivate()
         {
             if (!gameObject.activeInHierarchy || IsDestroyed)
@@ -188,7 +167,5 @@ namespace UnityEngine
                 Host.StopAllCoroutines(this);
             }
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

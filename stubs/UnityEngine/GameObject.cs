@@ -38,10 +38,6 @@ namespace UnityEngine
 
         public Scene scene => SceneManager.GetSceneByHandle(transform.root.gameObject.SceneHandle);
 
-        public string tag { get; set; } = "Untagged";
-
-        public int layer { get; set; }
-
         void Attach(Component component)
         {
             component.Owner = this;
@@ -66,9 +62,9 @@ namespace UnityEngine
             Attach(component);
             foreach (var required in componentType.GetCustomAttributes(typeof(RequireComponent), true).Cast<RequireComponent>())
             {
-                if (GetComponent(required.m_Type0) == null)
+                if (!Components.Any(required.ComponentType.IsInstanceOfType))
                 {
-                    AddComponent(required.m_Type0);
+                    AddComponent(required.ComponentType);
                 }
             }
             component.Awaken();
@@ -77,21 +73,11 @@ namespace UnityEngine
 
         public T GetComponent<T>() => Components.OfType<T>().FirstOrDefault();
 
-        public Component GetComponent(Type type) => Components.FirstOrDefault(type.IsInstanceOfType);
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public T[] GetComponents<T>() => Components.OfType<T>().ToArray();
+        internal T[] GetComponents<T>() => Components.OfType<T>().ToArray();
 
         public Component[] GetComponents(Type type) => Components.Where(type.IsInstanceOfType).ToArray();
 
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+        internal T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var found = new List<T>();
             CollectInChildren(found, includeInactive);
@@ -109,19 +95,6 @@ namespace UnityEngine
             {
                 child.gameObject.CollectInChildren(found, includeInactive);
             }
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (var current = transform; current != null; current = current.parent)
-            {
-                var component = current.gameObject.GetComponent<T>();
-                if (component != null)
-                {
-                    return component;
-                }
-            }
-            return default;
         }
 
         public void SetActive(bool value)

@@ -28,8 +28,6 @@ namespace UnityEngine
             }
         }
 
-        internal static bool Has(object target, string message) => Find(target.GetType(), message) != null;
-
         internal static void Send(Object target, string message)
         {
             var method = Find(target.GetType(), message);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Assertions and UnityEngine.Serialization (Unity engine): the project imports these namespaces and calls nothing in them. Plain stand-in, not the product.
+// Stand-in for the UnityEngine.Assertions and UnityEngine.Serialization namespaces (Unity engine), which src/ imports without using anything in them: one empty type in each, so that the usings compile. Plain stand-in, not the product.
 using System;
 
 namespace UnityEngine.Assertions
@@ -13,8 +13,5 @@ namespace UnityEngine.Serialization
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class FormerlySerializedAsAttribute : Attribute
     {
-        public FormerlySerializedAsAttribute(string oldName)
-        {
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's runtime services (Unity engine): Time, Debug, Application, Random, PlayerPrefs, Resources, Screen, Input and Camera. Plain stand-in, not the product.
+// Stand-in for Unity's runtime services (Unity engine): Time, Debug, Application, Random, PlayerPrefs, Resources, Screen and Input. Plain stand-in, not the product.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,12 +8,12 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float time { get; private set; }
-        public static float deltaTime { get; private set; }
+        internal static float time { get; private set; }
+        internal static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; private set; }
+        public static float timeScale { internal get; set; } = 1f;
+        internal static int frameCount { get; private set; }
 
         internal static void Advance(float delta)
         {
@@ -28,7 +28,6 @@ namespace UnityEngine
     public enum LogType
     {
         Error,
-        Assert,
         Warning,
         Log,
         Exception
@@ -45,17 +44,11 @@ namespace UnityEngine
 
         public static void Log(object message) => Write(LogType.Log, Text(message), null);
 
-        public static void Log(object message, Object context) => Write(LogType.Log, Text(message), context);
-
         public static void LogWarning(object message) => Write(LogType.Warning, Text(message), null);
-
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, Text(message), context);
 
         public static void LogError(object message) => Write(LogType.Error, Text(message), null);
 
         public static void LogError(object message, Object context) => Write(LogType.Error, Text(message), context);
-
-        public static void LogException(Exception exception) => LogException(exception, null);
 
         public static void LogException(Exception exception, Object context) => Write(LogType.Exception, $"{exception.GetType().Name}: {exception.Message}", context);
 
@@ -66,13 +59,10 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        OSXEditor = 0,
         OSXPlayer = 1,
         WindowsPlayer = 2,
-        WindowsEditor = 7,
         Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16
+        LinuxPlayer = 13
     }
 
     public static class Application
@@ -96,34 +86,28 @@ namespace UnityEngine
 
     public static class Random
     {
-        [Serializable]
+        /// <summary>The generator's whole state: a copy taken from Random.state and given back later replays the same draws.</summary>
         public struct State
         {
-            [SerializeField] int s0;
-            [SerializeField] int s1;
-            [SerializeField] int s2;
-            [SerializeField] int s3;
+            ulong Seed;
 
-            internal State(uint seed)
+            internal State(ulong seed)
             {
-                s0 = (int)seed;
-                s1 = (int)(seed * 1812433253u + 1);
-                s2 = (int)((uint)s1 * 1812433253u + 1);
-                s3 = (int)((uint)s2 * 1812433253u + 1);
+                Seed = seed;
             }
 
-            internal uint Next()
+            // A 64-bit counter stepped by an odd constant, each step mixed by xor-shifts and multiplications.
+            internal ulong Next()
             {
-                uint t = (uint)s0 ^ ((uint)s0 << 11);
-                s0 = s1;
-                s1 = s2;
-                s2 = s3;
-                s3 = (int)((uint)s3 ^ ((uint)s3 >> 19) ^ t ^ (t >> 8));
-                return (uint)s3;
+                Seed += 0x9E3779B97F4A7C15UL;
+                ulong mixed = Seed;
+                mixed = (mixed ^ (mixed >> 30)) * 0xBF58476D1CE4E5B9UL;
+                mixed = (mixed ^ (mixed >> 27)) * 0x94D049BB133111EBUL;
+                return mixed ^ (mixed >> 31);
             }
         }
 
-        static State Current = new State((uint)Environment.TickCount);
+        static State Current = new State((ulong)Environment.TickCount64);
 
         public static State state
         {
@@ -131,20 +115,21 @@ namespace UnityEngine
             set => Current = value;
         }
 
-        public static void InitState(int seed) => Current = new State((uint)seed);
+        public static void InitState(int seed) => Current = new State((ulong)seed);
 
-        public static float value => (Current.Next() & 0x7FFFFF) / (float)0x7FFFFF;
+        /// <summary>A float in [0, 1), from the top 24 bits of the next draw.</summary>
+        public static float value => (Current.Next() >> 40) / (float)(1 << 24);
 
+        /// <summary>An int from minInclusive up to maxExclusive, or minInclusive when the range is empty.</summary>
         public static int Range(int minInclusive, int maxExclusive)
         {
             if (maxExclusive <= minInclusive)
             {
                 return minInclusive;
             }
-            return minInclusive + (int)(Current.Next() % (uint)(maxExclusive - minInclusive));
+            ulong span = (ulong)((long)maxExclusive - minInclusive);
+            return (int)(minInclusive + (long)(Current.Next() % span));
         }
-
-        public static float Range(float minInclusive, float maxInclusive) => minInclusive + (maxInclusive - minInclusive) * value;
     }
 
     public static class PlayerPrefs
@@ -181,7 +166,7 @@ namespace UnityEngine
 
         internal static bool IsLoaded(Object asset) => Loaded.Contains(asset);
 
-        public static Object Load(string path)
+        static Object Load(string path)
         {
             if (!Registered.TryGetValue(path, out var asset) || !asset)
             {

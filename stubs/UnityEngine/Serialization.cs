@@ -187,26 +187,22 @@ namespace UnityEngine
     {
         const int MaxDepth = 10;
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj)
         {
             if (obj == null)
             {
                 return string.Empty;
             }
-            return Write(obj, 0).ToString(prettyPrint ? Formatting.Indented : Formatting.None);
+            return Write(obj, 0).ToString(Formatting.None);
         }
 
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-
-        public static object FromJson(string json, Type type)
+        public static T FromJson<T>(string json)
         {
-            if (typeof(Object).IsAssignableFrom(type))
+            if (typeof(Object).IsAssignableFrom(typeof(T)))
             {
-                throw new ArgumentException($"Cannot deserialize JSON to new instances of type '{type.Name}.'");
+                throw new ArgumentException($"FromJson makes plain objects only; {typeof(T).Name} is a UnityEngine.Object: overwrite an existing one instead.");
             }
-            var instance = Activator.CreateInstance(type, true);
+            var instance = (T)Activator.CreateInstance(typeof(T), true);
             if (!string.IsNullOrEmpty(json))
             {
                 Read(JObject.Parse(json), instance);

@@ -19,7 +19,7 @@ namespace UnityEngine
             set => SetParent(value);
         }
 
-        public Transform root => Parent == null ? this : Parent.root;
+        internal Transform root => Parent == null ? this : Parent.root;
 
 
         public Vector3 localPosition
@@ -116,9 +116,6 @@ namespace UnityEngine
             other.m_LocalScale = m_LocalScale;
         }
 
-
-        internal int GetSiblingIndex() => Parent == null ? 0 : Parent.Children.IndexOf(this);
-
         internal void SetSiblingIndex(int index)
         {
             if (Parent == null)
@@ -126,7 +123,7 @@ namespace UnityEngine
                 return;
             }
             Parent.Children.Remove(this);
-            Parent.Children.Insert(Mathf.Clamp(index, 0, Parent.Children.Count), this);
+            Parent.Children.Insert(System.Math.Clamp(index, 0, Parent.Children.Count), this);
         }
 
         public void SetAsFirstSibling() => SetSiblingIndex(0);

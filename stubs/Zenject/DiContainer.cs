@@ -7,10 +7,9 @@ using UnityEngine;
 
 namespace Zenject
 {
-    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Constructor)]
+    [AttributeUsage(AttributeTargets.Field | AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Constructor)]
     public class InjectAttribute : Attribute
     {
-        public object Id { get; set; }
         public bool Optional { get; set; }
     }
 
@@ -92,13 +91,11 @@ namespace Zenject
             }
         }
 
-        public TContract Resolve<TContract>() => (TContract)Resolve(typeof(TContract));
+        public TContract Resolve<TContract>() => (TContract)Resolve(typeof(TContract), false);
 
-        public object Resolve(Type contractType) => Resolve(contractType, null, false);
-
-        object Resolve(Type contractType, object id, bool optional)
+        object Resolve(Type contractType, bool optional)
         {
-            var binding = Bindings.LastOrDefault(b => Equals(b.Id, id) && b.ContractTypes.Contains(contractType));
+            var binding = Bindings.LastOrDefault(b => b.Id == null && b.ContractTypes.Contains(contractType));
             if (binding != null)
             {
                 return binding.GetInstance(this);
@@ -108,7 +105,7 @@ namespace Zenject
                 // A List<T> gets every instance bound to T, as Zenject's list injection does.
                 var element = contractType.GetGenericArguments()[0];
                 var all = (System.Collections.IList)Activator.CreateInstance(contractType);
-                Bindings.Where(b => Equals(b.Id, id) && b.ContractTypes.Contains(element)).ToList().ForEach(b => all.Add(b.GetInstance(this)));
+                Bindings.Where(b => b.Id == null && b.ContractTypes.Contains(element)).ToList().ForEach(b => all.Add(b.GetInstance(this)));
                 if (all.Count > 0 || optional)
                 {
                     return all;
@@ -118,7 +115,7 @@ namespace Zenject
             {
                 return null;
             }
-            throw new ZenjectException($"Unable to resolve '{contractType.Name}'{(id != null ? $" with ID '{id}'" : string.Empty)}.");
+            throw new ZenjectException($"Nothing is bound to {contractType.Name}.");
         }
 
         internal object Instantiate(Type concreteType)
@@ -133,7 +130,7 @@ namespace Zenject
         object ResolveParameter(ParameterInfo parameter)
         {
             var attribute = parameter.GetCustomAttribute<InjectAttribute>();
-            return Resolve(parameter.ParameterType, attribute?.Id, attribute?.Optional ?? parameter.HasDefaultValue);
+            return Resolve(parameter.ParameterType, attribute?.Optional ?? parameter.HasDefaultValue);
         }
 
         public void Inject(object injectable)
@@ -148,12 +145,7 @@ namespace Zenject
                 foreach (var field in type.GetFields(Members).Where(f => f.IsDefined(typeof(InjectAttribute))))
                 {
                     var attribute = field.GetCustomAttribute<InjectAttribute>();
-                    field.SetValue(injectable, Resolve(field.FieldType, attribute.Id, attribute.Optional));
-                }
-                foreach (var property in type.GetProperties(Members).Where(p => p.IsDefined(typeof(InjectAttribute))))
-                {
-                    var attribute = property.GetCustomAttribute<InjectAttribute>();
-                    property.SetValue(injectable, Resolve(property.PropertyType, attribute.Id, attribute.Optional));
+                    field.SetValue(injectable, Resolve(field.FieldType, attribute.Optional));
                 }
             }
             foreach (var type in chain)

@@ -29,8 +29,6 @@ namespace UnityEngine.SceneManagement
 
         public bool isLoaded => Data?.IsLoaded ?? false;
 
-        public bool IsValid() => Data != null;
-
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
 
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
@@ -101,7 +99,7 @@ namespace UnityEngine.SceneManagement
             int buildIndex = BuildScenes.IndexOf(sceneName);
             if (buildIndex < 0)
             {
-                Debug.LogError($"Scene '{sceneName}' couldn't be loaded because it has not been added to the build settings.");
+                Debug.LogError($"No scene named '{sceneName}' among the scenes the host named: nothing is loaded.");
                 return null;
             }
             var operation = new AsyncOperation();
