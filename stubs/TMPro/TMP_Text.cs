@@ -80,10 +80,6 @@ namespace TMPro
             }
         }
 
-        int ILayoutSource.LayoutPriority => 0;
-
-        float ILayoutSource.GetMinSize(int axis) => 0f;
-
         float ILayoutSource.GetPreferredSize(int axis) => axis == 0 ? preferredWidth : preferredHeight;
 
         string[] Paragraphs()

@@ -99,7 +99,7 @@ namespace UnityEngine
         {
             if (!original)
             {
-                throw new ArgumentException("The Object you want to instantiate is null.");
+                throw new ArgumentException("Instantiate was given no object to copy.");
             }
             if (original is ScriptableObject scriptableObject)
             {

@@ -26,13 +26,8 @@ namespace UnityEngine
 namespace UnityEngine.UI
 {
     // A component with a preferred size of its own (a text, a group); axis 0 is the width, 1 the height.
-    // LayoutPriority and GetMinSize are not read: they are here because TMP_Text implements them.
     internal interface ILayoutSource
     {
-        int LayoutPriority { get; }
-
-        float GetMinSize(int axis);
-
         float GetPreferredSize(int axis);
     }
 
@@ -50,10 +45,6 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_ChildControlHeight = true;
 
         public RectOffset padding => m_Padding;
-
-        int ILayoutSource.LayoutPriority => 0;
-
-        float ILayoutSource.GetMinSize(int axis) => 0f;
 
         /// <summary>Across, the widest child; down, the children's heights and the spacing between them; padding around.</summary>
         float ILayoutSource.GetPreferredSize(int axis)
