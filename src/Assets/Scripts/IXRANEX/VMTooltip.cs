@@ -66,7 +66,10 @@ namespace IXRANEX
         public void OnPointerExit(PointerEventData pointerEventData)
         {
             Hovered = false;
-            if (VMTooltipManager.Instance.CurrentVMTooltipHandle == this) VMTooltipManager.Instance.TryHideTooltip();
+            if (VMTooltipManager.Instance.CurrentVMTooltipHandle == this)
+            {
+                VMTooltipManager.Instance.TryHideTooltip();
+            }
         }
 
         public class TooltipElement
