@@ -59,10 +59,10 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        Android = 11,
-        LinuxPlayer = 13
+        OSXPlayer,
+        WindowsPlayer,
+        Android,
+        LinuxPlayer
     }
 
     public static class Application
