@@ -29,6 +29,7 @@ public class AStarTests
         var sum = 0f;
         Assert.Equal(halves.Select(h => sum += h), output.PathCosts, (x, y) => Math.Abs(x - y) < 1e-3f);
         Assert.Equal(16f + 8f * d, output.PathValue, 3);
+        Assert.Equal(expected, astar.FindAPath(grid[0, 0], grid[2, 0]));
     }
 
     [Fact]
@@ -124,6 +125,25 @@ public class AStarTests
     }
 
     [Fact]
+    public void DequeueStartsNoMoreSearchesThanFreeThreads()
+    {
+        var astar = new GridAStar(1);
+        var grid = new Grid(astar.ThreadsToUse, "...");
+        Hold(astar, grid);
+        var queued = new List<GridPath> { GridPath.Create(), GridPath.Create(), GridPath.Create() };
+        queued.ForEach(p => astar.FindAPathWithThread(grid[0, 0], grid[2, 0], p));
+
+        astar.Gate.Set();
+        WaitUntil(() => astar.HasFreeThread);
+        astar.DequeueSearches();
+        astar.ClearSearchesQueue();
+        WaitUntil(() => queued.Any(p => p.GetState() == EPathState.Exists) && astar.HasFreeThread);
+        Thread.Sleep(300);
+
+        Assert.Single(queued, p => p.GetState() == EPathState.Exists);
+    }
+
+    [Fact]
     public void ClearSearchesQueueDropsQueuedSearches()
     {
         var astar = new GridAStar(1);
@@ -159,8 +179,12 @@ public class AStarTests
 
         astar.Gate.Set();
         WaitUntil(() => astar.HasFreeThread);
-        astar.DequeueSearches();
-        WaitUntil(() => logs.Entries.Count >= 2);
+        // The game dequeues each frame: one search per free thread.
+        WaitUntil(() =>
+        {
+            astar.DequeueSearches();
+            return logs.Entries.Count >= 2;
+        });
 
         Assert.All(logs.Entries, e => Assert.Equal(LogType.Warning, e.Type));
         Assert.Null(destroyed.AStarNodes);
@@ -342,7 +366,7 @@ public sealed class GridAStar : VMAStar<GridNode, GridPath>
 
     protected override void OnStartPathFinding(GridNode start, GridNode goal, GridPath outputData)
     {
-        if (ReferenceEquals(outputData, HeldOutput))
+        if (outputData != null && ReferenceEquals(outputData, HeldOutput))
         {
             Entered.Set();
             Gate.Wait();

@@ -122,14 +122,16 @@ namespace IXRANEX.Tests
             var leftScene = Listen(vmEvent, receivers[2]);
             Object.DontDestroyOnLoad(leftScene);
             Object.Destroy(destroyed.gameObject);
+            ScriptableObject newEvent = isVoid ? Create<VMEventVoid>() : Create<IntEvent>();
             if (replaced is VMEventVoidListener voidListener)
             {
-                voidListener.Event = Create<VMEventVoid>();
+                voidListener.Event = (VMEventVoid)newEvent;
             }
             else
             {
-                ((IntEventListener)replaced).Event = Create<IntEvent>();
+                ((IntEventListener)replaced).Event = (IntEvent)newEvent;
             }
+            Raise(newEvent);
             SceneManager.LoadSceneAsync("Events9B");
             Host.PlayFrame();
             Listen(vmEvent, receivers[3]);
@@ -138,7 +140,7 @@ namespace IXRANEX.Tests
             Host.Quit();
             Raise(vmEvent);
 
-            Assert.Equal(new[] { 0, 0, 0, 1 }, receivers.Select(r => r.Calls));
+            Assert.Equal(new[] { 0, 1, 0, 1 }, receivers.Select(r => r.Calls));
         }
 
         [Fact]

@@ -9,6 +9,10 @@ namespace IXRANEX.Tests
     public class PoolItem : MonoBehaviour
     {
         public int Value;
+        public int Injections;
+
+        [Inject]
+        void CountInjection() => Injections++;
     }
 
     [Collection("Unity")]
@@ -76,6 +80,20 @@ namespace IXRANEX.Tests
             Assert.True(prefab.gameObject.activeSelf);
             Assert.False(first.gameObject.activeSelf);
             Assert.Same(first, pool.Get());
+        }
+
+        [Fact]
+        public void FactoryInjectsEachCreatedComponentOnce()
+        {
+            var container = new DiContainer();
+            container.Bind<GenericMonoFactory>().AsCached();
+            var factory = container.Resolve<GenericMonoFactory>();
+            var prefab = new GameObject("Item").AddComponent<PoolItem>();
+            var parent = new GameObject("Parent").transform;
+
+            var created = new[] { factory.Create(prefab), factory.Create(prefab, parent), factory.Create<PoolItem>(parent), factory.Create<PoolItem>(new GameObject("Holder")) };
+
+            Assert.All(created, item => Assert.Equal(1, item.Injections));
         }
 
         [Fact]

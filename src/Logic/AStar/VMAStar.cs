@@ -115,6 +115,7 @@ namespace IXRANEX.Pathfinding
         {
             List<string> interruptFindAPath = new();
             string interruptSource = "Unknown Stack Trace ";
+            var threadID = GetThreadID();
 
             outputData.OnDestroyed += () =>
             {
@@ -127,6 +128,7 @@ namespace IXRANEX.Pathfinding
                     if (interruptFindAPath.Count > 0)
                     {
                         Debug.LogWarning($"Find Path [Start]: {(start != null ? start.Position.ToString() : "NULL")} [End]: {(goal != null ? goal.Position.ToString() : "NULL")} INTERRUPTED. invoke source stack:\n\n{interruptFindAPath[0]}\n\n------End Source Stack-------");
+                        ReleaseReservedThread(threadID);
                         return;
                     }
                 }
@@ -136,17 +138,19 @@ namespace IXRANEX.Pathfinding
                     if (outputData == null || outputData is ScriptableObject scriptableObject && !scriptableObject)
                     {
                         Debug.LogWarning($"Find Path [Start]: {(start != null ? start.Position.ToString() : "NULL")} [End]: {(goal != null ? goal.Position.ToString() : "NULL")} outputData is null.");
+                        ReleaseReservedThread(threadID);
                         return;
                     }
 
                     if (outputData.GetState() == EPathState.Unknown)
                     {
                         Debug.LogWarning($"Find Path [Start]: {(start != null ? start.Position.ToString() : "NULL")} [End]: {(goal != null ? goal.Position.ToString() : "NULL")} PathState is Unknown instead of calculating");
+                        ReleaseReservedThread(threadID);
                         return;
                     }
                 }
 
-                FindAPath(start, goal, outputData);
+                FindAPath(start, goal, outputData, false, threadID);
             });
         }
 
@@ -199,8 +203,19 @@ namespace IXRANEX.Pathfinding
             return -1;
         }
 
+        private void ReleaseReservedThread(int threadID)
+        {
+            lock (ThreadsIDsInUse)
+            {
+                if (threadID >= 0)
+                {
+                    ThreadsIDsInUse[threadID] = false;
+                }
+            }
+        }
+
         public List<AstarNode> FindAPath(AstarNode start, AstarNode goal, PathOutput outputData,
-            bool useOnlyFirstThread = false)
+            bool useOnlyFirstThread = false, int reservedThreadID = -1)
         {
             var id = -1;
 
@@ -208,7 +223,7 @@ namespace IXRANEX.Pathfinding
 
             try
             {
-                id = GetThreadID(useOnlyFirstThread);
+                id = reservedThreadID >= 0 ? reservedThreadID : GetThreadID(useOnlyFirstThread);
                 if (useOnlyFirstThread && id == -1)
                 {
                     Debug.LogError($"Find Path [Start]: {(start != null ? start.Position.ToString() : "NULL")} [End]: {(goal != null ? goal.Position.ToString() : "NULL")} want useOnlyFirstThread but is already in use now!");
@@ -231,9 +246,9 @@ namespace IXRANEX.Pathfinding
                     Debug.LogError(string.Format("FindAPath clearList for threadID:{0} was not cleared!", id));
                 }
 
-                var notUsingWalls = outputData.PathCheckType == EPathCheckType.Default;
-                var usingWalls = outputData.PathCheckType == EPathCheckType.Walls;
-                var clearTerrain = outputData.PathCheckType == EPathCheckType.Default;
+                var notUsingWalls = outputData == null || outputData.PathCheckType == EPathCheckType.Default;
+                var usingWalls = outputData?.PathCheckType == EPathCheckType.Walls;
+                var clearTerrain = outputData == null || outputData.PathCheckType == EPathCheckType.Default;
 
                 start.ClearThreadData(id);
                 goal.ClearThreadData(id);
@@ -246,9 +261,12 @@ namespace IXRANEX.Pathfinding
                 if ((!notUsingWalls && goal.IsAvailable(start, goal, id, outputData)) ||
                     (notUsingWalls && CanStartPathFinding(start, goal, outputData)))
                 {
-                    lock (outputData)
+                    if (outputData != null)
                     {
-                        outputData.ThreadUsedToCalculate = id;
+                        lock (outputData)
+                        {
+                            outputData.ThreadUsedToCalculate = id;
+                        }
                     }
 
                     OnStartPathFinding(start, goal, outputData);
@@ -276,7 +294,7 @@ namespace IXRANEX.Pathfinding
                         currentNode = openList[0];
                         openList.RemoveAt(0);
 
-                        if (outputData.WasDestroyed || outputData.GetState() == EPathState.Interrupted)
+                        if (outputData != null && (outputData.WasDestroyed || outputData.GetState() == EPathState.Interrupted))
                         {
                             return CalculatePath(default(AstarNode), outputData, id);
                         }
@@ -309,7 +327,7 @@ namespace IXRANEX.Pathfinding
                                     continue;
                                 }
 
-                                if (outputData.GetState() == EPathState.Interrupted)
+                                if (outputData?.GetState() == EPathState.Interrupted)
                                 {
                                     break;
                                 }
@@ -480,9 +498,9 @@ namespace IXRANEX.Pathfinding
                     path.Add(finalNode);
                 }
 
-                bool notUsingWalls = outputData.PathCheckType == EPathCheckType.Default;
+                bool notUsingWalls = outputData == null || outputData.PathCheckType == EPathCheckType.Default;
                 /* 以下原理类似A*算法，都是根据距离计算出一个权重，用于查询每个节点到下一个节点所需的花费，以帮助角色选择最小的花费节点 */
-                float costMultiplier = outputData.FinalCostMultiplier;
+                float costMultiplier = outputData?.FinalCostMultiplier ?? 1f;
                 for (int i = 0; i < path.Count - 1; i++)
                 {
                     var current = path[i];
@@ -581,7 +599,7 @@ namespace IXRANEX.Pathfinding
         {
             var height = 0f;
 
-            if (outputData.PathCheckType == EPathCheckType.Default)
+            if (outputData == null || outputData.PathCheckType == EPathCheckType.Default)
             {
                 var heightDifference = Math.Abs(neighbor.Position.y - node.Position.y) / UnitsPerTile;
                 height = heightDifference < 0 ? 0 : heightDifference > 500 ? 500f : heightDifference;
@@ -599,7 +617,7 @@ namespace IXRANEX.Pathfinding
         {
             Vector3 startPosition = start.Position, goalPosition = goal.Position;
 
-            return outputData.PathCheckType == EPathCheckType.Default
+            return outputData == null || outputData.PathCheckType == EPathCheckType.Default
                 ? Vector3.Distance(startPosition, goalPosition)
                 : Vector2.Distance(new Vector2(startPosition.x, startPosition.z),
                     new Vector2(goalPosition.x, goalPosition.z));

@@ -1,6 +1,8 @@
 using UnityEngine;
 using System;
+#if UNITY_EDITOR
 using UnityEditor;
+#endif
 using UnityQuickSheet;
 using Sirenix.OdinInspector;
 

@@ -3,7 +3,9 @@ using Zenject;
 using System.Collections.Generic;
 using Sirenix.OdinInspector;
 using System;
+#if UNITY_EDITOR
 using UnityEditor;
+#endif
 using UnityQuickSheet;
 using Object = UnityEngine.Object;
 

@@ -3,7 +3,9 @@ using System.IO;
 using System.Collections.Generic;
 using Sirenix.OdinInspector;
 using UnityEngine.SceneManagement;
+#if UNITY_EDITOR
 using UnityEditor;
+#endif
 using UnityQuickSheet;
 using Zenject;
 

@@ -14,6 +14,7 @@ namespace IXRANEX
         [SerializeField, HideInInspector]
         protected VME VMEvent;
         private Scene SourceScene;
+        private bool IsInitialized;
         [SerializeField]
         protected UER UnityEventResponse;
 
@@ -23,6 +24,11 @@ namespace IXRANEX
                 if (VMEvent != null && VMEvent != value)
                 {
                     UnbindOnEvnet();
+                }
+
+                if (IsInitialized && value != null && VMEvent != value)
+                {
+                    value.Event += OnEvent;
                 }
 
                 VMEvent = value;
@@ -38,6 +44,7 @@ namespace IXRANEX
         [Inject]
         public void Initialize()
         {
+            IsInitialized = true;
             if (VMEvent != null)
             {
                 VMEvent.Event += OnEvent;

@@ -15,6 +15,7 @@ namespace IXRANEX
         protected UnityEvent UnityEventResponse;
 
         private Scene SourceScene;
+        private bool IsInitialized;
 
         public VMEventVoid Event {
             get => VMEvent;
@@ -22,6 +23,11 @@ namespace IXRANEX
                 if (VMEvent != null && VMEvent != value)
                 {
                     UnbindOnEvnet();
+                }
+
+                if (IsInitialized && value != null && VMEvent != value)
+                {
+                    value.Event += OnEvent;
                 }
 
                 VMEvent = value;
@@ -37,6 +43,7 @@ namespace IXRANEX
         [Inject]
         public void Initialize()
         {
+            IsInitialized = true;
             if (VMEvent != null)
             {
                 VMEvent.Event += OnEvent;

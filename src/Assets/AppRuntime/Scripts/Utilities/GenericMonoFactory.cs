@@ -28,14 +28,12 @@ namespace IXRANEX
         public T Create<T>(T prefab) where T : MonoBehaviour
         {
             T generic = Container.InstantiatePrefab(prefab).GetComponent<T>();
-            Container.Inject(generic);
             return generic;
         }
 
         public T Create<T>(T prefab, Transform parent) where T : MonoBehaviour
         {
             T generic = Container.InstantiatePrefab(prefab, parent).GetComponent<T>();
-            Container.Inject(generic);
             return generic;
         }
 
@@ -43,7 +41,6 @@ namespace IXRANEX
         {
             T component = Container.InstantiateComponentOnNewGameObject<T>();
             component.gameObject.transform.SetParent(parent);
-            Container.Inject(component);
 
             return component;
         }
@@ -51,7 +48,6 @@ namespace IXRANEX
         public T Create<T>(GameObject gameObject) where T : MonoBehaviour
         {
             T component = Container.InstantiateComponent<T>(gameObject);
-            Container.Inject(component);
             return component;
         }
     }

@@ -1,3 +1,4 @@
+#if UNITY_EDITOR
 using System;
 using UnityEngine;
 
@@ -39,3 +40,4 @@ namespace IXRANEX
 		}
 	}
 }
+#endif
