@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using IXRANEX.Example;
 using IXRANEX.Game;
+using IXRANEX.Game.Commands;
 using IXRANEX.Game.LoadingScreen;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -74,6 +75,49 @@ public class GameStartTests
 
         Assert.False(loadingScreen.IsActive);
         Assert.Equal(new[] { "show", "shown", "hide", "hidden" }, calls);
+    }
+
+    [Fact]
+    public void EachLoadingScreenCallbackRunsOnceForItsOwnShowOrHide()
+    {
+        var loadingScreen = ScriptableObject.CreateInstance<VMLoadingScreenManager>();
+        var calls = new List<string>();
+        for (int run = 0; run < 2; run++)
+        {
+            int current = run;
+            loadingScreen.Show(() => calls.Add($"shown {current}"));
+            loadingScreen.OnShown();
+            loadingScreen.Hide(() => calls.Add($"hidden {current}"));
+            loadingScreen.OnHidden();
+        }
+
+        Assert.Equal(new[] { "shown 0", "hidden 0", "shown 1", "hidden 1" }, calls);
+    }
+
+    [Fact]
+    public void AStartCommandRunAgainAfterReturningToTheMenuWaitsForTheMainScene()
+    {
+        DiContainer container = null;
+        var gameManager = ExampleHost.StartGame(_ => { }, 100, c => container = c);
+        // a game keeping its start command (CreateStartGameCommand is virtual) runs it again after going back to the menu
+        var command = container.Resolve<VMSerializableScriptableObject.VMGenericFactory>().Create<VMStartGameCommand>(gameManager);
+        var calls = new List<string>();
+
+        for (int run = 0; run < 2; run++)
+        {
+            SceneManager.LoadSceneAsync("Boot"); // back to the menu: Main and Hud unload
+            Host.PlayFrame();
+            gameManager.OnMainSceneDestoyed();
+            command.Run(() => calls.Add("initialize"), () => calls.Add("start"));
+            for (int frame = 0; frame < 5; frame++)
+            {
+                Host.PlayFrame();
+            }
+            calls.Add("main scene initialized");
+            command.OnMainSceneInitialized();
+        }
+
+        Assert.Equal(new[] { "main scene initialized", "initialize", "start", "main scene initialized", "initialize", "start" }, calls);
     }
 }
 

@@ -27,6 +27,7 @@ namespace IXRANEX.Game.Commands
             GameStart = gameStart;
 
             IsRunning = true;
+            MainSceneInitialized = false;
             
             LoadGameScenes();
         }

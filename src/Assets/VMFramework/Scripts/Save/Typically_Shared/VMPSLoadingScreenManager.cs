@@ -16,7 +16,12 @@ namespace IXRANEX.Game.LoadingScreen
             
             if (onShowDone != null)
             {
-                OnShowDone += onShowDone;
+                void ShowDoneOnce()
+                {
+                    OnShowDone -= ShowDoneOnce;
+                    onShowDone();
+                }
+                OnShowDone += ShowDoneOnce;
             }
             
             OnShow?.Invoke();
@@ -26,7 +31,12 @@ namespace IXRANEX.Game.LoadingScreen
         {
             if (onHideDone != null)
             {
-                OnHideDone += onHideDone;
+                void HideDoneOnce()
+                {
+                    OnHideDone -= HideDoneOnce;
+                    onHideDone();
+                }
+                OnHideDone += HideDoneOnce;
             }
             
             OnHide?.Invoke();
