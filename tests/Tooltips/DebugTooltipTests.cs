@@ -10,6 +10,13 @@ public class InspectedUnit : MonoBehaviour
     public int NotInspected = 1;
 }
 
+[VMDebugInspectable]
+public class InspectedChest : MonoBehaviour
+{
+    [VMDebugInspectField] public string Label = "Oak";
+    [VMDebugInspectField] public UnitStats Guard;
+}
+
 public class UnitStats
 {
     public int Health = 5;
@@ -55,5 +62,19 @@ public class DebugTooltipTests
         rig.Frames(0.8f);
         Assert.Equal(new[] { "Torch" }, rig.Texts());
         Assert.Equal(new Vector2(72, 44), rig.Panel.rect.size);
+    }
+
+    [Fact]
+    public void HoveringReadsAStringFieldAndSkipsANullOne()
+    {
+        GameObject chest = null;
+        using var rig = new TooltipRig("'DebugTooltipActive':true", scene =>
+        {
+            chest = TooltipRig.Ui(scene, "Chest").gameObject;
+            chest.AddComponent<InspectedChest>();
+            TooltipRig.Ui(scene, "Debug Tooltips").gameObject.AddComponent<VMDebugTooltipManager>();
+        });
+        TooltipRig.Hover(chest.transform);
+        Assert.EndsWith("\nLength:   3", rig.DebugText.text);
     }
 }

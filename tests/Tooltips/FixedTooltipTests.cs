@@ -79,8 +79,8 @@ namespace IXRANEX.Tests
             Host.PlayFrame();
             Assert.True(scene.Controller.ShowingSpecialTooltip());
             Assert.Same(scene.Canvas, scene.View.transform.parent);
-            Assert.Equal(Vector2.zero, scene.View.RectTransform.pivot);
-            At(730, 570, scene.View); // above right: 50 x 24 fits there
+            Assert.Equal(new Vector2(1, 0.5f), scene.View.RectTransform.pivot);
+            At(710, 560, scene.View); // no edge crossed: its default, on the left
             Host.SetMousePosition(new Vector3(780, 590, 0));
             Host.PlayFrame();
             Assert.Equal(Vector2.one, scene.View.RectTransform.pivot);
@@ -103,6 +103,16 @@ namespace IXRANEX.Tests
             At(775, 588, scene.View); // kept on screen
             crate.HideTooltip(ETooltipType.World);
             Assert.False(scene.Controller.ShowingSpecialTooltip() || scene.View.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void ATooltipWithoutContentShowsItsEmptyView()
+        {
+            using var scene = new FixedTooltipScene();
+            var bare = scene.Tooltip<VMFixedTooltip>("Bare", scene.Canvas, 0.5f, 0.5f, 0, 0, "'ContentPrefab':{'instanceID':0}");
+            Enter(bare);
+            Assert.True(bare.IsShown && scene.View.gameObject.activeSelf);
+            Assert.False(bare.HaveContent);
         }
 
         [Fact]

@@ -54,6 +54,32 @@ public class TooltipTests
     }
 
     [Fact]
+    public void SetTooltipElementsKeepsTheAdditionalValueTexts()
+    {
+        using var rig = new TooltipRig();
+        var element = rig.Element();
+        var priced = new VMTooltip.TooltipElement("Sword");
+        priced.SetAdditionalValueText("12");
+        var valueOnly = new VMTooltip.TooltipElement();
+        valueOnly.SetAdditionalValueText("3");
+        element.SetTooltipElements(priced, valueOnly);
+        TooltipRig.Hover(element);
+        Assert.Equal(new[] { "Sword\t\t", "12" }, rig.Texts());
+        Assert.Equal("3", element.TooltipElements[1].AdditionalValueText);
+    }
+
+    [Fact]
+    public void ATooltipShownWithoutAHandleFollowsTheMouseAndFlipsAtTheEdges()
+    {
+        using var rig = new TooltipRig();
+        VMTooltipManager.Instance.ShowTooltip();
+        rig.Frames(0.8f);
+        Assert.Equal(1f, rig.Group.alpha);
+        Assert.Equal(new Vector3(120, 520, 0), rig.Panel.position);
+        Assert.Equal(new Vector3(1860, 30, 0), rig.PlaceAt(1900, 10));
+    }
+
+    [Fact]
     public void LocalisedTermsTakeTheirTooltipsVariables()
     {
         LocalizationManager.AddTerm("Tip/Count", "You have {[COUNT]} items");

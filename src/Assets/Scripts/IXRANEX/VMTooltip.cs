@@ -368,7 +368,15 @@ namespace IXRANEX
         /// <returns>Returns new TooltipElement object to allow object changes, if needed.</returns>
         public TooltipElement AddTooltipElement(TooltipElement element)
         {
-            return AddTooltipElement(element.Text, element.ObjectPrefab);
+            if (string.IsNullOrEmpty(element.AdditionalValueText))
+            {
+                return AddTooltipElement(element.Text, element.ObjectPrefab);
+            }
+
+            TooltipElement newElement = new TooltipElement(element.Text, element.ObjectPrefab);
+            newElement.SetAdditionalValueText(element.AdditionalValueText);
+            TooltipElements.Add(newElement);
+            return newElement;
         }
 
         /// <summary>

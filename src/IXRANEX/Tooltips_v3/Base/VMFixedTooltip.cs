@@ -347,7 +347,7 @@ namespace IXRANEX
         public virtual void SetupContent()
         {
             Tooltip.RemoveContent();
-            if(!Content().Handled)
+            if(ContentPrefab && !Content().Handled)
             {
                 Content().SetText(Text);
             }

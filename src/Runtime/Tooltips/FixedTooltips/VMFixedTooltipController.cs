@@ -25,7 +25,7 @@ namespace IXRANEX
         private GameObject TooltipTargetObject;
         public RectTransform TooltipContentRoot;
 
-        public VMFixedTooltipView WorldTooltipView => _WorldTooltipView ?? BasicTooltipView;
+        public VMFixedTooltipView WorldTooltipView => _WorldTooltipView ? _WorldTooltipView : BasicTooltipView;
 
         private VMFixedTooltipView TooltipView
         {
@@ -341,7 +341,7 @@ namespace IXRANEX
                 return ETooltipOrientation.Bottom;
             }
 
-            if (targetPosition.y - tooltipRect.height - advancedTooltipOffset <= UpperRight.y)
+            if (targetPosition.y - tooltipRect.height - advancedTooltipOffset < LowerLeft.y)
             {
                 if (targetPosition.x + tooltipRect.width + advancedTooltipOffset > UpperRight.x)
                 {

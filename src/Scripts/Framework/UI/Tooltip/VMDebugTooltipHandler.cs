@@ -62,7 +62,10 @@ namespace IXRANEX
             {
                 var value = field.GetValue(pair.GetMyObject);
 
-                debugText += TextFromDeepField(field.FieldType, value);
+                if (value != null)
+                {
+                    debugText += TextFromDeepField(field.FieldType, value);
+                }
             }
 
             return debugText;
@@ -79,7 +82,7 @@ namespace IXRANEX
                 debugText += string.Format("{0}:   {1}", fields[i].Name, fields[i].GetValue(@object));
             }
 
-            List<PropertyInfo> properties = type.GetProperties(flags).Where(a => a.GetCustomAttribute(typeof(ObsoleteAttribute)) == null).ToList();
+            List<PropertyInfo> properties = type.GetProperties(flags).Where(a => a.GetCustomAttribute(typeof(ObsoleteAttribute)) == null && a.GetIndexParameters().Length == 0).ToList();
 
             for (int i = 0; i < properties.Count; i++)
             {

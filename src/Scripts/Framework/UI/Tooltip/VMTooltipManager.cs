@@ -134,11 +134,11 @@ namespace IXRANEX
             tooltipRect.width *= uiScale;
             tooltipRect.height *= uiScale;
 
-            if (position.x + (tooltipRect.width * uiScreenScaleX) > UpperRight.x && (CurrentVMTooltipHandle.IsDisplayDefault() || CurrentVMTooltipHandle.IsHorizontalDisplayDefault()) || ((CurrentVMTooltipHandle.FixedLeft == true) && !CurrentVMTooltipHandle.IsDisplayDefault()))
+            if (position.x + (tooltipRect.width * uiScreenScaleX) > UpperRight.x && (!CurrentVMTooltipHandle || CurrentVMTooltipHandle.IsDisplayDefault() || CurrentVMTooltipHandle.IsHorizontalDisplayDefault()) || (CurrentVMTooltipHandle && (CurrentVMTooltipHandle.FixedLeft == true) && !CurrentVMTooltipHandle.IsDisplayDefault()))
             {
                 position.x = Input.mousePosition.x - (tooltipRect.width * uiScreenScaleX) - CursorXOffset;
             }
-            if (position.y - (tooltipRect.height * uiScreenScaleY) < LowerLeft.y && (CurrentVMTooltipHandle.IsDisplayDefault() || CurrentVMTooltipHandle.IsVerticalDisplayDefault()) || ((CurrentVMTooltipHandle.FixedTop == true) && !CurrentVMTooltipHandle.IsDisplayDefault()))
+            if (position.y - (tooltipRect.height * uiScreenScaleY) < LowerLeft.y && (!CurrentVMTooltipHandle || CurrentVMTooltipHandle.IsDisplayDefault() || CurrentVMTooltipHandle.IsVerticalDisplayDefault()) || (CurrentVMTooltipHandle && (CurrentVMTooltipHandle.FixedTop == true) && !CurrentVMTooltipHandle.IsDisplayDefault()))
             {
                 position.y = Input.mousePosition.y - (CursorYOffset) + (tooltipRect.height * uiScreenScaleY);
             }
@@ -172,9 +172,9 @@ namespace IXRANEX
             SetDebugTooltipText("", false);
             TooltipUIElements.Clear();
 
-            List<VMTooltip.TooltipElement> finalTooltipElements = tooltipHandle.GetFinalTooltipElements(false);
+            List<VMTooltip.TooltipElement> finalTooltipElements = tooltipHandle ? tooltipHandle.GetFinalTooltipElements(false) : null;
 
-            if (tooltipHandle.TooltipElements != null)
+            if (tooltipHandle && tooltipHandle.TooltipElements != null)
             {
                 foreach (var current in finalTooltipElements)
                 {
@@ -294,7 +294,7 @@ namespace IXRANEX
                 finalHeight = CurrentVMTooltipHandle.OverrideMaxSize.y;
             }
 
-            if (tooltipHandle.IgnoreMaxHeight == false && GetPrefferedHeight() > finalHeight)
+            if ((tooltipHandle == null || tooltipHandle.IgnoreMaxHeight == false) && GetPrefferedHeight() > finalHeight)
             {
                 ScrollViewSizeSet(new Vector2(ScrollViewRect.sizeDelta.x, finalHeight));
             }
