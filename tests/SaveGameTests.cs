@@ -43,6 +43,12 @@ public class SaveShield : SaveItem
 {
 }
 
+public class SaveTag : SaveItem
+{
+    [Serializable] public List<SaveHero> Owners = new List<SaveHero>();
+    [Serializable] public Dictionary<string, SaveHero> OwnerMap = new Dictionary<string, SaveHero>();
+}
+
 public class SaveHeroManager : VMManagerWithState<SaveHero>
 {
 }
@@ -253,6 +259,25 @@ public class SaveGameTests : IDisposable
     }
 
     [Fact]
+    public void EmptiesAfterAnAlreadyLoadedReferenceStillCompleteTheListAndMap()
+    {
+        var first = StartGame();
+        var tag = first.Factory.Create<SaveTag>(first.Hero);
+        tag.Owners = new List<SaveHero> { first.Hero, null };
+        tag.OwnerMap = new Dictionary<string, SaveHero> { ["me"] = first.Hero, ["none"] = null };
+        first.Hero.Weapon = tag;
+        var file = Save(first, "Game");
+
+        var hero = Load(StartGame(), file);
+
+        var loaded = Assert.IsType<SaveTag>(hero.Weapon);
+        Assert.Equal(new[] { hero, null }, loaded.Owners);
+        Assert.Same(hero, loaded.OwnerMap["me"]);
+        Assert.Null(loaded.OwnerMap["none"]);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
     public void ReferenceThatCannotBeFoundIsDroppedAndTheLoadCompletes()
     {
         var first = StartGame();
@@ -348,6 +373,30 @@ public class SaveGameTests : IDisposable
         manager.DeleteSaveGame(normalName);
         Assert.False(manager.IsFileExist(normalName));
         Assert.Empty(manager.GetAllSavesMeta());
+    }
+
+    [Fact]
+    public void BrokenSavesAreLeftOutOfTheListingAndKeptByTheTimeCleanup()
+    {
+        var game = StartGame();
+        var manager = game.Serialization;
+        var normal = Save(game, "Normal");
+        var timed = Save(game, "Timed", ESaveType.TimeSave);
+        for (int i = 0; i < 3; i++)
+        {
+            File.WriteAllText(Path.Combine(SaveDir, $"Broken{i}.sav"), "META3!{x}");
+        }
+
+        Assert.Equal(new[] { normal, timed }.Order(), manager.GetAllSavesMeta().Keys.Order());
+        // The listing has closed every file it read: each opens with no sharing.
+        foreach (var path in Directory.GetFiles(SaveDir))
+        {
+            File.Open(path, FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
+        }
+
+        File.SetLastWriteTime(Path.Combine(SaveDir, timed), DateTime.Now.AddHours(1));
+        manager.TimeSaveCleanup();
+        Assert.Equal(new[] { "Broken0.sav", "Broken1.sav", "Broken2.sav", normal }.Order(), Directory.GetFiles(SaveDir).Select(Path.GetFileName).Order());
     }
 
     [Fact]

@@ -203,6 +203,7 @@ namespace IXRANEX
                     deserialization.EmptyElementsCount++;
                 }
             }
+            deserialization.CheckField(this);
         }
 
         private void DeserializeDictionary(FieldInfo field)
@@ -238,6 +239,7 @@ namespace IXRANEX
                     deserialization.EmptyElementsCount++;
                 }
             }
+            deserialization.CheckField(this);
         }
 
         [Serializable]
@@ -301,7 +303,7 @@ namespace IXRANEX
                 CheckField(parent);
             }
 
-            private void CheckField(VMSerializableScriptableObject parent)
+            public void CheckField(VMSerializableScriptableObject parent)
             {
                 if (References.Count + MoreSerializationsCount + EmptyElementsCount == SerializedList.List.Count)
                 {
@@ -367,7 +369,7 @@ namespace IXRANEX
                 CheckField(parent);
             }
 
-            private void CheckField(VMSerializableScriptableObject parent)
+            public void CheckField(VMSerializableScriptableObject parent)
             {
                 if (References.Count + MoreSerializationsCount + EmptyElementsCount == SerializedDictionary.Count)
                 {

@@ -612,6 +612,7 @@ namespace IXRANEX
                 List<string> filesToDelete = new List<string>();
                 foreach (FileInfo file in listToRemove)
                 {
+                    saveType = "";
                     if (dictionary.TryGetValue(file.Name, out
                             SaveDataMeta data) && data != null &&
                         data.Meta != null && !data.Meta.TryGetValue("SaveType", out saveType)
@@ -647,8 +648,8 @@ namespace IXRANEX
             {
                 string savePath = GetSaveDir() + "/" + filename + SAVE_EXTENSION;
                 var utf8 = new UTF8Encoding(true);
-                StreamReader reader = new StreamReader(savePath, utf8);
-                FileStream st = File.OpenRead(savePath);
+                using StreamReader reader = new StreamReader(savePath, utf8);
+                using FileStream st = File.OpenRead(savePath);
                 char[] buffer = new char[META_TAG.Length];
                 reader.Read(buffer, 0, buffer.Length);
                 if (META_TAG.Equals(new string(buffer)))
@@ -880,7 +881,14 @@ namespace IXRANEX
                     {
                         name = f.Name;
                         name = name.Remove(name.Length - 4);
-                        whole.Add(f.Name, JsonUtility.FromJson<SaveDataMeta>(GetSerializedDataFromFile(name, true).MetaData));
+                        try
+                        {
+                            whole.Add(f.Name, JsonUtility.FromJson<SaveDataMeta>(GetSerializedDataFromFile(name, true).MetaData));
+                        }
+                        catch (Exception ex)
+                        {
+                            Debug.LogError("VMSerializationManager.GetAllSavesMeta: error while collecting metas ["+ex.Message+"]");
+                        }
                     }
                 }
             }
