@@ -37,8 +37,9 @@ namespace IXRANEX.Tests
         }
 
         [Fact]
-        public void StopEndsTheTimerEarly()
+        public void StopEndsARestartedTimerEarly()
         {
+            Timer.Start(60f);
             Timer.Start(60f);
             Host.PlayFrame();
             Timer.Stop();

@@ -64,7 +64,7 @@ public class TooltipTests
         valueOnly.SetAdditionalValueText("3");
         element.SetTooltipElements(priced, valueOnly);
         TooltipRig.Hover(element);
-        Assert.Equal(new[] { "Sword\t\t", "12" }, rig.Texts());
+        Assert.Equal(new[] { "Sword\t\t", "12", "\t\t", "3" }, rig.Texts());
         Assert.Equal("3", element.TooltipElements[1].AdditionalValueText);
     }
 

@@ -21,6 +21,7 @@ namespace IXRANEX
 			this.duration = duration;
 			startDate = DateTime.UtcNow;
 			endDate = startDate.AddSeconds(duration);
+			UnityEditor.EditorApplication.update -= Tick;
 			UnityEditor.EditorApplication.update += Tick;
 		}
 

@@ -184,7 +184,7 @@ namespace IXRANEX
                         TextMeshProUGUI newInstance2 = null;
 
                         GameObject newObjectInstance = null;
-                        if (string.IsNullOrEmpty(current.Text) == false)
+                        if (string.IsNullOrEmpty(current.Text) == false || string.IsNullOrEmpty(current.AdditionalValueText) == false)
                         {
                             newInstance = TooltipTextsPool.Get();
                             newInstance.gameObject.SetupUI(TooltipText.transform.parent, TooltipText.name);
