@@ -18,6 +18,8 @@ public class SaveHero : VMSerializableScriptableObject
     [Serializable] public List<SaveItem> Bag = new List<SaveItem>();
     [Serializable] public Dictionary<string, SaveItem> Stash = new Dictionary<string, SaveItem>();
     [Serializable] public SaveItem Offhand { get; set; }
+    [Serializable] private SaveItem Charm { get; set; }
+    public SaveItem CharmItem { get => Charm; set => Charm = value; }
     [NonSerialized] public int DeserializedCalls;
 
     protected override void OnDeserialized()
@@ -239,6 +241,7 @@ public class SaveGameTests : IDisposable
         sword.Owner = first.Hero;
         first.Hero.Weapon = sword;
         first.Hero.Offhand = sword;
+        first.Hero.CharmItem = shield;
         first.Hero.Bag = new List<SaveItem> { sword, null, shield, sword };
         first.Hero.Stash = new Dictionary<string, SaveItem> { ["best"] = sword, ["old"] = shield, ["none"] = null };
         var file = Save(first, "Game");
@@ -252,6 +255,7 @@ public class SaveGameTests : IDisposable
         Assert.Same(hero.Weapon, hero.Stash["best"]);
         Assert.Null(hero.Stash["none"]);
         Assert.Equal(3, hero.Stash["old"].Power);
+        Assert.Same(hero.Stash["old"], hero.CharmItem);
         Assert.Same(hero.Weapon.Gem, hero.Stash["old"].Gem);
         Assert.Equal(1, hero.Weapon.Gem.Power);
         Assert.Same(hero, hero.Weapon.Owner);
@@ -420,13 +424,17 @@ public class SaveGameTests : IDisposable
     {
         var first = StartGame();
         first.Hero.Weapon = first.Item(12);
-        var early = Save(first, "Early");
+        // A name holding ".sav" keeps it: only the extension is cut off.
+        var early = Save(first, "Early.save");
         first.Hero.Weapon.Power = 30;
         var late = Save(first, "Late");
 
         var second = StartGame();
         Assert.Equal(12, Load(second, early).Weapon.Power);
         Assert.Equal(30, Load(second, late).Weapon.Power);
+        // A save from another session, in which the weapon's id names a shield.
+        File.WriteAllText(Path.Combine(SaveDir, "Other.sav"), File.ReadAllText(Path.Combine(SaveDir, late)).Replace(typeof(SaveItem).FullName + ",", typeof(SaveShield).FullName + ","));
+        Assert.IsType<SaveShield>(Load(second, "Other.sav").Weapon);
     }
 
     [Fact]

@@ -59,6 +59,14 @@ public class GameStartTests
     }
 
     [Fact]
+    public void AGameWithoutALoadingScreenStarts()
+    {
+        var gameManager = ExampleHost.StartGame(_ => { }, 20, container => container.Unbind<VMILoadingScreenManager>());
+
+        Assert.True(gameManager.IsGameStarted());
+    }
+
+    [Fact]
     public void LoadingScreenShowsAndHidesWithItsCallbacks()
     {
         var loadingScreen = ScriptableObject.CreateInstance<VMLoadingScreenManager>();

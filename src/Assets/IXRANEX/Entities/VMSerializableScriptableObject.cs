@@ -730,7 +730,7 @@ namespace IXRANEX
                     }
                 }
 
-                var properties = GetType().GetProperties();
+                var properties = GetType().GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
                 foreach (var property in properties)
                 {
                     if (property.IsDefined(typeof(SerializableAttribute), true))

@@ -13,7 +13,7 @@ namespace IXRANEX.Game.Commands
         [Inject]
         private VMGameManager GameManager;
 
-        [Inject] private LoadingScreen.VMILoadingScreenManager LoadingScreenManager;
+        [Inject(Optional = true)] private LoadingScreen.VMILoadingScreenManager LoadingScreenManager;
         
         private System.Action GameInitialize, GameStart;
 
@@ -48,7 +48,7 @@ namespace IXRANEX.Game.Commands
                 string gameScene = gameScenes[LoadingSceneIndex];
                 
                 Scene sceneByName = SceneManager.GetSceneByName(gameScene);
-                Debug.Log($"{nameof(VMStartGameCommand)}.{nameof(LoadNextGameScene)}[{gameScene}] {LoadingSceneIndex} loaded? {sceneByName.isLoaded} {LoadingScreenManager} {LoadingScreenManager.IsActive}");
+                Debug.Log($"{nameof(VMStartGameCommand)}.{nameof(LoadNextGameScene)}[{gameScene}] {LoadingSceneIndex} loaded? {sceneByName.isLoaded} {LoadingScreenManager} {LoadingScreenManager?.IsActive}");
                 
                 if (sceneByName.isLoaded == false &&
                     sceneByName.buildIndex != 0)

@@ -701,7 +701,7 @@ namespace IXRANEX
 
             if (filename.EndsWith(SAVE_EXTENSION))
             {
-                filename = filename.Replace(SAVE_EXTENSION, "");
+                filename = filename.Substring(0, filename.Length - SAVE_EXTENSION.Length);
             }
             if (!Directory.Exists(GetSaveDir()))
             {
@@ -1162,6 +1162,7 @@ namespace IXRANEX
             components.Clear();
             toDeserialize.Clear();
             serializableId2Component.Clear();
+            serializeId2TypeCache.Clear();
             List<Stat> stats = new List<Stat>();
             Dictionary<Type, int> type2Count = new Dictionary<Type, int>();
 
@@ -1225,6 +1226,7 @@ namespace IXRANEX
             components.Clear();
             toDeserialize.Clear();
             serializableId2Component.Clear();
+            serializeId2TypeCache.Clear();
             List<Stat> stats = new List<Stat>();
             Dictionary<Type, int> type2Count = new Dictionary<Type, int>();
 
