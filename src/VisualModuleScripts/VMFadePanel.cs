@@ -119,7 +119,7 @@ namespace IXRANEX
 
 		public bool CancelTwean(bool fromShow = false)
 		{
-			bool withValue = false;
+			bool hideCancelled = false;
 
 			if (ShowTweenID >= 0 && LeanTween.isTweening(ShowTweenID))
 				LeanTween.cancel(ShowTweenID);
@@ -129,10 +129,10 @@ namespace IXRANEX
 			{
 				LeanTween.cancel(HideTweenID);
 				OnHide(fromShow);
-				withValue = true;
+				hideCancelled = true;
 			}
 			HideTweenID = -1;
-			return withValue;
+			return hideCancelled;
 		}
 
 		public bool IsDuringHiding() { return HideTweenID >= 0 && LeanTween.isTweening(HideTweenID); }

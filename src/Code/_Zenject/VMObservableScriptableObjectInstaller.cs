@@ -92,7 +92,7 @@ namespace IXRANEX
 		}
 
 		protected SSOType CreateSerializableScriptableObject<SSOType>(
-			DiContainer container, System.Type type, bool bindInstance, System.Type type2, object @object)
+			DiContainer container, System.Type type, bool bindInstance, System.Type bindTo, object id)
 			where SSOType : VMSerializableScriptableObject
 		{
 			SSOType instance = (SSOType)SerializedScriptableObject.CreateInstance(type);

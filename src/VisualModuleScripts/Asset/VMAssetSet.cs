@@ -71,15 +71,15 @@ namespace IXRANEX
 			return true;
 		}
 
-		private void GetDefaultAsset(List<TAsset> dataSet)
+		private void GetDefaultAsset(List<TAsset> assets)
 		{
-			for (int i = 0; i < dataSet.Count; i++)
+			for (int i = 0; i < assets.Count; i++)
 			{
-				var asset = dataSet[i];
+				var asset = assets[i];
 				if (asset.Data.ID.Contains(DefaultAssetTupleKey))
 				{
 					DefaultAsset = asset;
-					dataSet.RemoveAt(i);
+					assets.RemoveAt(i);
 					this.SetDirty();
 					return;
 				}

@@ -110,17 +110,17 @@ namespace IXRANEX
 
         private void DeserializeReference(FieldInfo field)
         {
-            string serializedFieldJson = "";
+            string referenceId = "";
             try
             {
-                serializedFieldJson = Serialized[field.Name];
+                referenceId = Serialized[field.Name];
             }
             catch (KeyNotFoundException)
             {
                 Debug.LogError("IXRANEX.Serializable.DeserializeReference - [" + name + "] doesn't contains field: " + field.Name);
             }
 
-            if (string.IsNullOrEmpty(serializedFieldJson))
+            if (string.IsNullOrEmpty(referenceId))
             {
                 field.SetValue(this, null);
                 return;
@@ -141,17 +141,17 @@ namespace IXRANEX
 
         private void DeserializeReference(PropertyInfo property)
         {
-            string serializedFieldJson = "";
+            string referenceId = "";
             try
             {
-                serializedFieldJson = Serialized[property.Name];
+                referenceId = Serialized[property.Name];
             }
             catch (KeyNotFoundException)
             {
                 Debug.LogError("IXRANEX.Serializable.DeserializeReference - [" + name + "] doesn't contains field: " + property.Name);
             }
 
-            if (string.IsNullOrEmpty(serializedFieldJson))
+            if (string.IsNullOrEmpty(referenceId))
             {
                 property.SetValue(this, null);
                 return;
@@ -373,21 +373,21 @@ namespace IXRANEX
             {
                 if (References.Count + MoreSerializationsCount + EmptyElementsCount == SerializedDictionary.Count)
                 {
-                    var list = (IDictionary)Activator.CreateInstance(Field.FieldType);
+                    var dictionary = (IDictionary)Activator.CreateInstance(Field.FieldType);
                     foreach (var key in SerializedDictionary.Keys)
                     {
-                        var name = SerializedDictionary[key];
-                        if (string.IsNullOrEmpty(name))
+                        var id = SerializedDictionary[key];
+                        if (string.IsNullOrEmpty(id))
                         {
-                            list.Add(key, null);
+                            dictionary.Add(key, null);
                         }
                         else
                         {
-                            list.Add(key, References[name]);
+                            dictionary.Add(key, References[id]);
                         }
                     }
 
-                    Field.SetValue(parent, list);
+                    Field.SetValue(parent, dictionary);
                 }
             }
         }
@@ -563,7 +563,7 @@ namespace IXRANEX
             public T Create<T>(VMSerializableScriptableObject parent) where T : VMSerializableScriptableObject
             {
                 Type fieldType = typeof(T);
-                var newSO = (T)Create(fieldType, false, fieldType, (object)null);
+                var newSO = (T)Create(fieldType, false, fieldType, null);
                 newSO.SetParent(parent);
                 return newSO;
             }
@@ -571,7 +571,7 @@ namespace IXRANEX
             public T Create<T>(VMSerializableScriptableObject parent, string parentGroupName) where T : VMSerializableScriptableObject
             {
                 Type fieldType = typeof(T);
-                var newSO = (T)Create(fieldType, false, fieldType, (object)null);
+                var newSO = (T)Create(fieldType, false, fieldType, null);
                 newSO.SetParent(parent, parentGroupName);
                 return newSO;
             }
@@ -579,13 +579,13 @@ namespace IXRANEX
             public T CreateAndBind<T>() where T : VMSerializableScriptableObject
             {
                 Type fieldType = typeof(T);
-                return (T)Create(fieldType, true, fieldType, (object)null);
+                return (T)Create(fieldType, true, fieldType, null);
             }
 
             public T CreateAndBind<T>(VMSerializableScriptableObject parent) where T : VMSerializableScriptableObject
             {
                 Type fieldType = typeof(T);
-                var newSO = (T)Create(fieldType, true, fieldType, (object)null);
+                var newSO = (T)Create(fieldType, true, fieldType, null);
                 newSO.SetParent(parent);
                 return newSO;
             }
@@ -751,8 +751,8 @@ namespace IXRANEX
                 return;
             }
 
-            string guid = SerializationManager.RegisterToSerialize((VMSerializableScriptableObject)field.GetValue(this));
-            Serialized.Add(field.Name, guid);
+            string id = SerializationManager.RegisterToSerialize((VMSerializableScriptableObject)field.GetValue(this));
+            Serialized.Add(field.Name, id);
         }
 
         private void SerializeReference(PropertyInfo property)
@@ -765,8 +765,8 @@ namespace IXRANEX
                 return;
             }
 
-            string guid = SerializationManager.RegisterToSerialize((VMSerializableScriptableObject)property.GetValue(this));
-            Serialized.Add(property.Name, guid);
+            string id = SerializationManager.RegisterToSerialize((VMSerializableScriptableObject)property.GetValue(this));
+            Serialized.Add(property.Name, id);
         }
 
         private void SerializeList(FieldInfo field)

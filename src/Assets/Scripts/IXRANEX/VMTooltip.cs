@@ -530,7 +530,7 @@ namespace IXRANEX
         /// <param name="extraWidth">Used to add extra width for icons</param>
         public void SetupTooltip(string variableName, string variableValue, string locString, bool noEmptyLines = false, float extraWidth = 0f)
         {
-            string outD = "";
+            string localizedText = "";
             
             if (variableName != "")
             {
@@ -538,7 +538,7 @@ namespace IXRANEX
             }
             if (locString.Length > 0)
             {
-                outD = GetLocalizadText(locString);
+                localizedText = GetLocalizadText(locString);
             }
 
             if (ExtraWidthForIcon != 0)
@@ -556,7 +556,7 @@ namespace IXRANEX
                 ExtraWidthForIconInternal = 0;
             }
 
-            TooltipText = noEmptyLines ? outD.Replace("\n\n", "\n") : outD;
+            TooltipText = noEmptyLines ? localizedText.Replace("\n\n", "\n") : localizedText;
             
             ToLocalize = false;
         }

@@ -428,7 +428,7 @@ namespace IXRANEX
             }
         }
 
-        public void OnPointerExit(PointerEventData a)
+        public void OnPointerExit(PointerEventData eventData)
         {
             Hide();
         }

@@ -451,19 +451,19 @@ namespace IXRANEX
 
             var usedOffset = tooltip.GetVerticalOffset();
 
-            var rightTooltipBorderPosition = targetPosition.y + (rawTooltipVerticalSize) * Mathf.Abs(1 - pivot.y);
-            var leftTooltipBorderPosition = targetPosition.y - rawTooltipVerticalSize * pivot.y;
+            var topTooltipBorderPosition = targetPosition.y + (rawTooltipVerticalSize) * Mathf.Abs(1 - pivot.y);
+            var bottomTooltipBorderPosition = targetPosition.y - rawTooltipVerticalSize * pivot.y;
 
-            var rightScaledBorderPosition = rightTooltipBorderPosition - usedOffset * tooltipScale.x * canvasTransformScale.x;
-            var leftScaledBorderPosition = leftTooltipBorderPosition - usedOffset * tooltipScale.x * canvasTransformScale.x;
+            var topScaledBorderPosition = topTooltipBorderPosition - usedOffset * tooltipScale.x * canvasTransformScale.x;
+            var bottomScaledBorderPosition = bottomTooltipBorderPosition - usedOffset * tooltipScale.x * canvasTransformScale.x;
 
-            if (rightScaledBorderPosition > usableScreenSpace - advancedTooltipOffset)
+            if (topScaledBorderPosition > usableScreenSpace - advancedTooltipOffset)
             {
-                usedOffset = (usableScreenSpace - advancedTooltipOffset - rightScaledBorderPosition) / canvasTransformScale.y;
+                usedOffset = (usableScreenSpace - advancedTooltipOffset - topScaledBorderPosition) / canvasTransformScale.y;
             }
-            else if (leftScaledBorderPosition < 0f + advancedTooltipOffset)
+            else if (bottomScaledBorderPosition < 0f + advancedTooltipOffset)
             {
-                usedOffset = (advancedTooltipOffset - leftScaledBorderPosition) / canvasTransformScale.y;
+                usedOffset = (advancedTooltipOffset - bottomScaledBorderPosition) / canvasTransformScale.y;
             }
             else
             {
@@ -486,16 +486,16 @@ namespace IXRANEX
 
             LayoutRebuilder.ForceRebuildLayoutImmediate(tooltipView.LayoutElement.transform as RectTransform);
 
-            var tooltipTransform = tooltipView.transform.position;
+            var tooltipPosition = tooltipView.transform.position;
 
             if (orientationToValidate == ETooltipOrientation.Top)
             {
-                return tooltipTransform.y + rawTooltipVerticalSize + advancedTooltipOffset < usableScreenSpace;
+                return tooltipPosition.y + rawTooltipVerticalSize + advancedTooltipOffset < usableScreenSpace;
             }
 
             if (orientationToValidate == ETooltipOrientation.Bottom)
             {
-                return tooltipTransform.y - rawTooltipVerticalSize - advancedTooltipOffset > 0f;
+                return tooltipPosition.y - rawTooltipVerticalSize - advancedTooltipOffset > 0f;
             }
 
             return false;

@@ -27,14 +27,12 @@ namespace IXRANEX
 
         public T Create<T>(T prefab) where T : MonoBehaviour
         {
-            T generic = Container.InstantiatePrefab(prefab).GetComponent<T>();
-            return generic;
+            return Container.InstantiatePrefab(prefab).GetComponent<T>();
         }
 
         public T Create<T>(T prefab, Transform parent) where T : MonoBehaviour
         {
-            T generic = Container.InstantiatePrefab(prefab, parent).GetComponent<T>();
-            return generic;
+            return Container.InstantiatePrefab(prefab, parent).GetComponent<T>();
         }
 
         public T Create<T>(Transform parent) where T : MonoBehaviour
@@ -47,8 +45,7 @@ namespace IXRANEX
 
         public T Create<T>(GameObject gameObject) where T : MonoBehaviour
         {
-            T component = Container.InstantiateComponent<T>(gameObject);
-            return component;
+            return Container.InstantiateComponent<T>(gameObject);
         }
     }
 }

@@ -120,7 +120,7 @@ namespace IXRANEX.UI
 					tintColor = targetGraphicData.Colors.disabledColor;
 					break;
 				default:
-					tintColor = new Color(1f, 1f, 1f, 1f);
+					tintColor = Color.white;
 					break;
 			}
 

@@ -222,7 +222,7 @@ namespace IXRANEX.UI
 				case Selectable.SelectionState.Disabled:
 					return target.Colors.disabledColor;
 				default:
-					return new Color(1f, 1f, 1f, 1f);
+					return Color.white;
 			}
 		}
 

@@ -181,7 +181,7 @@ namespace IXRANEX
                     if (current != null)
                     {
                         TextMeshProUGUI newInstance = null;
-                        TextMeshProUGUI newInstance2 = null;
+                        TextMeshProUGUI additionalValueInstance = null;
 
                         GameObject newObjectInstance = null;
                         if (string.IsNullOrEmpty(current.Text) == false || string.IsNullOrEmpty(current.AdditionalValueText) == false)
@@ -195,19 +195,19 @@ namespace IXRANEX
 
                             if (string.IsNullOrEmpty(current.AdditionalValueText) == false)
                             {
-                                newInstance2 = GameObject.Instantiate(TooltipTextsPool.GetPrefab().gameObject).GetComponent<TextMeshProUGUI>();
-                                newInstance2.gameObject.SetupUI(newInstance.transform, "AdditionalInfo");
-                                newInstance2.rectTransform.pivot = new Vector2(1, 1);
-                                newInstance2.rectTransform.anchorMin = Vector2.one;
-                                newInstance2.rectTransform.anchorMax = Vector2.one;
-                                newInstance2.rectTransform.anchoredPosition = Vector2.zero;
-                                newInstance2.alignment = TextAlignmentOptions.TopRight;
+                                additionalValueInstance = GameObject.Instantiate(TooltipTextsPool.GetPrefab().gameObject).GetComponent<TextMeshProUGUI>();
+                                additionalValueInstance.gameObject.SetupUI(newInstance.transform, "AdditionalInfo");
+                                additionalValueInstance.rectTransform.pivot = new Vector2(1, 1);
+                                additionalValueInstance.rectTransform.anchorMin = Vector2.one;
+                                additionalValueInstance.rectTransform.anchorMax = Vector2.one;
+                                additionalValueInstance.rectTransform.anchoredPosition = Vector2.zero;
+                                additionalValueInstance.alignment = TextAlignmentOptions.TopRight;
 
-                                newInstance2.SetText(current.AdditionalValueText, true);
-                                newInstance2.transform.SetAsLastSibling();
-                                newInstance2.gameObject.TrySetActive(true);
-                                valueWidth = newInstance2.preferredWidth + 5;
-                                newInstance2.rectTransform.sizeDelta = new Vector2(valueWidth, newInstance2.rectTransform.sizeDelta.y);
+                                additionalValueInstance.SetText(current.AdditionalValueText, true);
+                                additionalValueInstance.transform.SetAsLastSibling();
+                                additionalValueInstance.gameObject.TrySetActive(true);
+                                valueWidth = additionalValueInstance.preferredWidth + 5;
+                                additionalValueInstance.rectTransform.sizeDelta = new Vector2(valueWidth, additionalValueInstance.rectTransform.sizeDelta.y);
 
                                 textCopy = textCopy + "\t\t";
                             }
@@ -230,7 +230,7 @@ namespace IXRANEX
                         {
                             var newTooltipData = new TooltipUIElement();
                             newTooltipData.TextMeshPro = newInstance;
-                            newTooltipData.AdditionalTextMeshPro = newInstance2;
+                            newTooltipData.AdditionalTextMeshPro = additionalValueInstance;
                             newTooltipData.Object = newObjectInstance;
                             TooltipUIElements.Add(newTooltipData);
                         }
@@ -238,10 +238,10 @@ namespace IXRANEX
                 }
             }
 
-            float LayoutGroupsPaddingVertical = ContentVerticalLayoutGroup.padding.left + ContentVerticalLayoutGroup.padding.right;
+            float LayoutGroupsPaddingHorizontal = ContentVerticalLayoutGroup.padding.left + ContentVerticalLayoutGroup.padding.right;
 
-            float finalWidth = GetPrefferedWidth() - LayoutGroupsPaddingVertical;
-            float calculatedWidth = MaxTextWidth + LayoutGroupsPaddingVertical;
+            float finalWidth = GetPrefferedWidth() - LayoutGroupsPaddingHorizontal;
+            float calculatedWidth = MaxTextWidth + LayoutGroupsPaddingHorizontal;
 
             if (finalWidth > MaxTextWidth) finalWidth = MaxTextWidth;
 
@@ -249,9 +249,9 @@ namespace IXRANEX
             {
                 calculatedWidth = CurrentVMTooltipHandle.OverrideMaxSize.x;
 
-                if (finalWidth > calculatedWidth - LayoutGroupsPaddingVertical)
+                if (finalWidth > calculatedWidth - LayoutGroupsPaddingHorizontal)
                 {
-                    finalWidth = calculatedWidth - LayoutGroupsPaddingVertical;
+                    finalWidth = calculatedWidth - LayoutGroupsPaddingHorizontal;
                 }
             }
 

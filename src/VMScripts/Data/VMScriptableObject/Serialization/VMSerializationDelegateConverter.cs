@@ -109,8 +109,7 @@ namespace IXRANEX {
         }
 
         public override bool CanConvert(Type objectType) {
-            var result = objectType.InheritsFrom(typeof(Delegate));
-            return result;
+            return objectType.InheritsFrom(typeof(Delegate));
         }
     }
 }

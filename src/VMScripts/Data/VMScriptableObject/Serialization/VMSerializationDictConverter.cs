@@ -132,10 +132,8 @@ namespace IXRANEX {
         }
 
         public override bool CanConvert(Type objectType) {
-            var result =   objectType.InheritsFrom(typeof(Dictionary<,>)) ||
-                           objectType.InheritsFrom(typeof(System.Collections.Concurrent.ConcurrentDictionary<,>));
-            
-            return result;
+            return objectType.InheritsFrom(typeof(Dictionary<,>)) ||
+                   objectType.InheritsFrom(typeof(System.Collections.Concurrent.ConcurrentDictionary<,>));
         }
     }
 }

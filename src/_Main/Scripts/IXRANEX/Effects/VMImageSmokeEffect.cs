@@ -36,7 +36,7 @@ namespace IXRANEX.Effects
 		[SerializeField] private AnimationCurve ProgressCurve;
 		private bool Active;
 		private static readonly int ProgressID = Shader.PropertyToID("Progress");
-		private static readonly int Image = Shader.PropertyToID("Image");
+		private static readonly int ImageID = Shader.PropertyToID("Image");
 
 		public void Restart()
 		{
@@ -111,7 +111,7 @@ namespace IXRANEX.Effects
 			}
 
 			TargetImage.material = TargetMaterial;
-			TargetMaterial.SetTexture(Image, TargetImage.mainTexture);
+			TargetMaterial.SetTexture(ImageID, TargetImage.mainTexture);
 		}
 
 		void OnDurationChanged()

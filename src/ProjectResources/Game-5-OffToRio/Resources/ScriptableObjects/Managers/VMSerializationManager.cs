@@ -467,8 +467,7 @@ namespace IXRANEX
                 return path;
             }
             
-            string p= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), additional);
-            return p;
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), additional);
         }
 
         public void DeleteSaveGame(string fileName)
@@ -512,7 +511,7 @@ namespace IXRANEX
             }
         }
 
-        public void SaveData1(string Name, string fileNameForAutoSave)
+        public void SaveDataToFile(string Name, string fileNameForAutoSave)
         {
             Directory.CreateDirectory(GetSaveDir());
             SaveFile(Name, SAVE_EXTENSION);
@@ -573,7 +572,7 @@ namespace IXRANEX
             foreach (var f in fileInfo)
             {
                 var saveName = f.Name;
-                saveName = saveName.Remove(saveName.Length - 4);
+                saveName = saveName.Remove(saveName.Length - SAVE_EXTENSION.Length);
                 for(int i = 0; i < all.Length; i++)
                 {
                     if (saveName == all[i])
@@ -607,10 +606,10 @@ namespace IXRANEX
                 var info = new DirectoryInfo(GetSaveDir());
                 var fileInfo = info.GetFiles("*.sav");
                 var dictionary = GetAllSavesMeta();
-                FileInfo[] listToRemove = fileInfo.OrderByDescending(x => x.LastWriteTime).ToArray();
+                FileInfo[] filesNewestFirst = fileInfo.OrderByDescending(x => x.LastWriteTime).ToArray();
                 var saveType = "";
                 List<string> filesToDelete = new List<string>();
-                foreach (FileInfo file in listToRemove)
+                foreach (FileInfo file in filesNewestFirst)
                 {
                     saveType = "";
                     if (dictionary.TryGetValue(file.Name, out
@@ -880,7 +879,7 @@ namespace IXRANEX
                     foreach (FileInfo f in fileInfo)
                     {
                         name = f.Name;
-                        name = name.Remove(name.Length - 4);
+                        name = name.Remove(name.Length - SAVE_EXTENSION.Length);
                         try
                         {
                             whole.Add(f.Name, JsonUtility.FromJson<SaveDataMeta>(GetSerializedDataFromFile(name, true).MetaData));
@@ -1034,7 +1033,7 @@ namespace IXRANEX
             try
             {
                 SerializeMetaData(saveName, customSaveName, scenarioID, questID, saveType);
-                SaveData1(fileName, autoSaveName);
+                SaveDataToFile(fileName, autoSaveName);
                 SendSaveAnalytics(scenarioID);
                 if (onSaved != null)
                 {
@@ -1133,7 +1132,7 @@ namespace IXRANEX
         public string GetFileNameForSaveType(string baseSaveName, ESaveType saveType)
         {
             baseSaveName = string.Join("", baseSaveName.Split(Path.GetInvalidFileNameChars()));
-            string fileName = saveType == 0 ? baseSaveName : baseSaveName + "_" + saveType.ToString();
+            string fileName = saveType == ESaveType.NormalSave ? baseSaveName : baseSaveName + "_" + saveType.ToString();
             return fileName+"_"+ DateTime.Now.ToString("yyyyMMddHHmm_ss");
         }
 
