@@ -42,7 +42,7 @@ namespace IXRANEX.Tests
     {
         readonly DiContainer Container = new DiContainer();
 
-        static T Create<T>(string name = "Event9") where T : ScriptableObject
+        static T Create<T>(string name = "Event") where T : ScriptableObject
         {
             var created = ScriptableObject.CreateInstance<T>();
             created.name = name;
@@ -112,8 +112,8 @@ namespace IXRANEX.Tests
         [InlineData(false)]
         public void ListenersStopWhenDestroyedReplacedUnloadedOrQuit(bool isVoid)
         {
-            Host.SetScenes("Events9A", "Events9B");
-            SceneManager.LoadSceneAsync("Events9A");
+            Host.SetScenes("EventsA", "EventsB");
+            SceneManager.LoadSceneAsync("EventsA");
             Host.PlayFrame();
             ScriptableObject vmEvent = isVoid ? Create<VMEventVoid>() : Create<IntEvent>();
             var receivers = Enumerable.Range(0, 4).Select(_ => Receiver()).ToArray();
@@ -132,7 +132,7 @@ namespace IXRANEX.Tests
                 ((IntEventListener)replaced).Event = (IntEvent)newEvent;
             }
             Raise(newEvent);
-            SceneManager.LoadSceneAsync("Events9B");
+            SceneManager.LoadSceneAsync("EventsB");
             Host.PlayFrame();
             Listen(vmEvent, receivers[3]);
 
@@ -148,10 +148,10 @@ namespace IXRANEX.Tests
         {
             var dead = new GameObject("Dead").AddComponent<EventReceiver>();
             var live = new GameObject("Live").AddComponent<EventReceiver>();
-            var first = Create<VMEventVoid>("Cleanup9");
-            var second = Create<VMEventVoid>("Cleanup9");
-            var valued = Create<IntEvent>("Cleanup9");
-            var kept = Create<VMEventVoid>("Cleanup9");
+            var first = Create<VMEventVoid>("Cleanup");
+            var second = Create<VMEventVoid>("Cleanup");
+            var valued = Create<IntEvent>("Cleanup");
+            var kept = Create<VMEventVoid>("Cleanup");
             first.Event += dead.OnRaised;
             second.Event += dead.OnRaised;
             valued.Event += dead.OnValue;
@@ -167,7 +167,7 @@ namespace IXRANEX.Tests
             kept.Invoke();
 
             Assert.Equal((0, 1), (dead.Calls, live.Calls));
-            Assert.Equal(3, log.Entries.Count(e => e.Type == LogType.Error && e.Message.StartsWith("Cleanup9")));
+            Assert.Equal(3, log.Entries.Count(e => e.Type == LogType.Error && e.Message.StartsWith("Cleanup")));
         }
     }
 }

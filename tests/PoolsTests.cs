@@ -54,8 +54,8 @@ namespace IXRANEX.Tests
 
         static VMMonoBehaviourPool<PoolItem> CreatePoolInNamedScene()
         {
-            Host.SetScenes("Pool9");
-            SceneManager.LoadSceneAsync("Pool9");
+            Host.SetScenes("Pool");
+            SceneManager.LoadSceneAsync("Pool");
             Host.PlayFrame();
             var container = new DiContainer();
             container.Bind<GenericMonoFactory>().AsCached();
@@ -67,8 +67,8 @@ namespace IXRANEX.Tests
         public void VMPoolCreatesThroughTheFactoryUnderAParentAndReusesReturnedOnes()
         {
             var pool = CreatePoolInNamedScene();
-            Host.RegisterResource("Pool9/Item", new GameObject("Item", typeof(PoolItem)));
-            var prefab = Resources.Load<GameObject>("Pool9/Item").GetComponent<PoolItem>();
+            Host.RegisterResource("Pool/Item", new GameObject("Item", typeof(PoolItem)));
+            var prefab = Resources.Load<GameObject>("Pool/Item").GetComponent<PoolItem>();
             var parent = new GameObject("Parent").transform;
             pool.SetPrefab(prefab);
 

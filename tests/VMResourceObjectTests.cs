@@ -10,14 +10,14 @@ namespace IXRANEX.Tests
         public void LastSourceOfTheLastHolderOfAPathUnloadsTheAsset()
         {
             var coin = ScriptableObject.CreateInstance<ScriptableObject>();
-            Host.RegisterResource("Icons/coin9", coin);
-            var icon = new VMResourceObject("Assets/Resources/Icons/coin9.png");
-            var sameIcon = new VMResourceObject("Icons/coin9");
+            Host.RegisterResource("Icons/coin", coin);
+            var icon = new VMResourceObject("Assets/Resources/Icons/coin.png");
+            var sameIcon = new VMResourceObject("Icons/coin");
             icon.LoadItem<ScriptableObject>("hud");
             sameIcon.LoadItem<ScriptableObject>("map");
-            Host.RegisterResource("Icons/coin9", ScriptableObject.CreateInstance<ScriptableObject>());
+            Host.RegisterResource("Icons/coin", ScriptableObject.CreateInstance<ScriptableObject>());
             icon.LoadItem<ScriptableObject>("shop");
-            Assert.Equal("Icons/coin9", icon.GetPath);
+            Assert.Equal("Icons/coin", icon.GetPath);
             Assert.Same(coin, icon.GetLoadedObject<ScriptableObject>());
 
             sameIcon.ReleaseItem("map");
