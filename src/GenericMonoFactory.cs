@@ -17,12 +17,12 @@ namespace IXRANEX
             Container = container;
         }
 
-        public T Create<T>(T prefab, Vector3 position, Quaternion rotation, Transform transform) 
+        public T Create<T>(T prefab, Vector3 position, Quaternion rotation, Transform parent) 
             where T : MonoBehaviour
         {
-            T generic = UnityEngine.Object.Instantiate<T>(prefab, position, rotation, transform);
-            Container.Inject(generic);
-            return generic;
+            T instance = UnityEngine.Object.Instantiate<T>(prefab, position, rotation, parent);
+            Container.Inject(instance);
+            return instance;
         }
 
         public T Create<T>(T prefab) where T : MonoBehaviour

@@ -8,7 +8,7 @@ public static class VMAssetUtils
 {
     public static void CreateAssets<T1, T2>(ref List<T1> assetList, T2[] dataArray, Func<T2, string> getPath, ScriptableObject dataHolder) where T1 : VMAsset<T2> where T2 : IBaseData
     {
-        var listIDs = new List<string>();
+        var assetPaths = new List<string>();
 
         if (assetList == null)
         {
@@ -34,7 +34,7 @@ public static class VMAssetUtils
             {
                 assetList.Add(tempAsset);
             }
-            listIDs.Add(newAssetPath);
+            assetPaths.Add(newAssetPath);
         }
     }
 

@@ -44,8 +44,7 @@ namespace IXRANEX
 
                 if (type.GetCustomAttribute(typeof(VMDebugInspectable)) != null)
                 {
-                    ObjectTypePair newObjectTypePair = new ObjectTypePair(type, component);
-                    currentList.Add(newObjectTypePair);
+                    currentList.Add(new ObjectTypePair(type, component));
                     needAdd = true;
                 }
             }

@@ -239,19 +239,19 @@ namespace IXRANEX
             }
         }
 
-        public virtual void ShowTooltip(GameObject tooltipWorldPosition = null)
+        public virtual void ShowTooltip(GameObject worldObject = null)
         {
             if (!AllowShow || !_TooltipsEnabled)
             {
                 return;
             }
 
-            if (tooltipWorldPosition == null && Controller.ShowingCursorTooltip)
+            if (worldObject == null && Controller.ShowingCursorTooltip)
             {
                 return;
             }
 
-            if (tooltipWorldPosition != null && Controller.ShowingWorldObjectTooltip)
+            if (worldObject != null && Controller.ShowingWorldObjectTooltip)
             {
                 return;
             }
@@ -300,9 +300,9 @@ namespace IXRANEX
             }
             else
             {
-                if (tooltipWorldPosition)
+                if (worldObject)
                 {
-                    Controller.ShowWorldObjectTooltip(tooltipWorldPosition);
+                    Controller.ShowWorldObjectTooltip(worldObject);
                 }
                 else
                 {

@@ -197,7 +197,7 @@ namespace IXRANEX
                             {
                                 additionalValueInstance = GameObject.Instantiate(TooltipTextsPool.GetPrefab().gameObject).GetComponent<TextMeshProUGUI>();
                                 additionalValueInstance.gameObject.SetupUI(newInstance.transform, "AdditionalInfo");
-                                additionalValueInstance.rectTransform.pivot = new Vector2(1, 1);
+                                additionalValueInstance.rectTransform.pivot = Vector2.one;
                                 additionalValueInstance.rectTransform.anchorMin = Vector2.one;
                                 additionalValueInstance.rectTransform.anchorMax = Vector2.one;
                                 additionalValueInstance.rectTransform.anchoredPosition = Vector2.zero;

@@ -28,7 +28,7 @@ namespace IXRANEX.Pathfinding
             public int ThreadID;
             public List<AstarNode> ClearListPerThread;
             public List<AstarNode> OpenListPerThread;
-            public VMAStarNodeComparer<AstarNode, PathOutput> Comparers;
+            public VMAStarNodeComparer<AstarNode, PathOutput> Comparer;
 
             public void Initialize(int threadID)
             {
@@ -36,7 +36,7 @@ namespace IXRANEX.Pathfinding
                 
                 ClearListPerThread = new();
                 OpenListPerThread = new();
-                Comparers = new(threadID);
+                Comparer = new(threadID);
             }
         }
 
@@ -287,7 +287,7 @@ namespace IXRANEX.Pathfinding
                     }
                     clearList.Add(start);
 
-                    var comparer = calculationData.Comparers;
+                    var comparer = calculationData.Comparer;
 
                     while (openList.Count > 0)
                     {

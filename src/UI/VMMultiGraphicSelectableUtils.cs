@@ -8,9 +8,9 @@ namespace IXRANEX.UI
 	{
 		public static void SetDefaultIfZero(ref ColorBlock block)
 		{
-			Color black = new Color(0.0f, 0.0f, 0.0f, 0.0f);
-			if (block.normalColor == black && block.highlightedColor == black && block.pressedColor == black
-				&& block.disabledColor == black && block.colorMultiplier == 0 && block.fadeDuration == 0)
+			Color clear = new Color(0.0f, 0.0f, 0.0f, 0.0f);
+			if (block.normalColor == clear && block.highlightedColor == clear && block.pressedColor == clear
+				&& block.disabledColor == clear && block.colorMultiplier == 0 && block.fadeDuration == 0)
 				block = ColorBlock.defaultColorBlock;
 		}
 	}

@@ -177,7 +177,7 @@ namespace IXRANEX.UI
 					}
 				}
 
-			onValueChanged.AddListener((bool a) => { SetCheckmark(); });
+			onValueChanged.AddListener((bool value) => { SetCheckmark(); });
 
 			Initialized = true;
 		}
